@@ -1,0 +1,81 @@
+using Cameras.Ruichuang.Entitys;
+using Cameras.Tools;
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
+
+namespace Cameras.Ruichuang
+{
+    public class RuichuangEnumerate : Enumerate
+    {
+        /// <summary>
+        /// 获取相机
+        /// </summary>
+        /// <returns></returns>
+        public override List<ICameraInfo> GetCameras()
+        {
+            // Any exception discards cameras already found and yields null, not a partial or empty
+            // list.
+            try
+            {
+                var list = new List<ICameraInfo>();
+
+                INS_DeviceList devList = new INS_DeviceList();
+                DllModule.INS_EnumDevices(ref devList, INS_DeviceType.GigeDevice);
+
+                for (int i = 0; i < devList.DeviceNum; i++)
+                {
+                    // Each entry is read by offset from pDevInfo, stepping by the marshalled size
+                    // of INS_DeviceInfo.
+                    INS_DeviceInfo details1 = (INS_DeviceInfo)Marshal.PtrToStructure(devList.pDevInfo + i * Marshal.SizeOf(typeof(INS_DeviceInfo)), typeof(INS_DeviceInfo));
+                    // Only the NS-615A-GE model is reported; other devices are skipped.
+                    if (details1.ModelName == "NS-615A-GE")
+                    {
+                        string[] strArray = details1.DeviceName.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+
+                        // The device name is split on square brackets with empty pieces dropped,
+                        // and the third piece is taken as the host adapter IP; fewer than three
+                        // pieces throws and the whole call returns null.
+                        string sysIp = strArray[2];           
+                        INS_GigeDeviceInfo GigeInfo = details1.DeviceInfo.ToGigeDeviceInfo();
+
+                        var sysips = new IPHandler().GetSysIPInfo(NetworkInterfaceType.Ethernet);
+                        // Only Ethernet adapters are searched; if none holds sysIp, sysip is null
+                        // and building GigEInfo throws, so the method returns null.
+                        var sysip = sysips.Find(x => x.IPAddress.Exists(n => n == sysIp));
+
+                        list.Add(new RuichuangCameraInfo
+                        {
+                            ConnectionMethod = EnumConnectionMethod.GigE,
+                            SensorSN = details1.SerialNumber,
+                            SensorType = EnumSensorType.CamR,
+                            SensorName = details1.DeviceName,
+
+                            ModelName = details1.ModelName,
+
+                            GigE = new GigEInfo()
+                            {
+                                SysIp = sysip.IPAddress[0],
+                                SysMask = sysip.IPv4Mask[0],
+                                SysGateway = sysip.GatewayAddresses[0],
+
+                                Ip = GigeInfo.NetworkConfig.IP,
+                                Mask = GigeInfo.NetworkConfig.SubnetMask,
+                                Gateway = GigeInfo.NetworkConfig.Gateway
+                            },
+                        });
+                    }
+
+                }
+                return list;
+            }
+            catch
+            {
+
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace StepMotors.Cmd
+{
+	/// <summary>
+	/// Reads register 110 as a big-endian int from offset 3 of a 9-byte reply.
+	/// </summary>
+	public class GetApproachingOriginSpeedCmd:ReadHoldingRegistersCmd<int>
+    {
+			public GetApproachingOriginSpeedCmd(byte slaveAddress) : base(slaveAddress, 110, 2, 9) {
+			}
+
+			 public override int Handle(byte[] buf) {
+				return buf.ToInt32(false, 3);
+			}
+
+
+    }
+}

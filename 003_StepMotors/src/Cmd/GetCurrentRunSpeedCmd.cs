@@ -1,0 +1,17 @@
+namespace StepMotors.Cmd
+{
+	/// <summary>
+	/// Input register 35; a value of zero or less is treated as stopped by the wait loops.
+	/// </summary>
+	public class GetCurrentRunSpeedCmd:ReadInputRegistersCmd<int>
+    {
+			public GetCurrentRunSpeedCmd(byte slaveAddress) : base(slaveAddress, 35, 2, 9) {
+			}
+
+			 public override int Handle(byte[] buf) {
+				return buf.ToInt32(false, 3);
+			}
+
+
+    }
+}

@@ -1,0 +1,14 @@
+namespace StepMotors.Cmd {
+	/// <summary>
+	/// Writes two registers from 110; only the 8-byte echo reply is checked.
+	/// </summary>
+	public class SetApproachingOriginSpeedCmd : WriteMultipleRegistersCmd<string> {
+		public SetApproachingOriginSpeedCmd(byte slaveAddress, int value) : base(slaveAddress, 110, 2, 8, value, 4) {
+		}
+		public override string Handle(byte[] buf) {
+			return "";
+		}
+
+	}
+
+}

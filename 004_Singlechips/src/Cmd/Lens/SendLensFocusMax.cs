@@ -1,0 +1,49 @@
+using Singlechips.Entities;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Singlechips.Cmd.Lens
+{
+    /// <summary>
+    /// 对焦最大
+    /// </summary>
+    class SendLensFocusMax : BaseCmd<bool>
+    {
+        internal override int ReceivePackageCount => 1;
+
+        internal override int ReceiveLength => 60;
+
+        internal override int SendLength => 60;
+
+        internal override int Timeout => 1000;
+
+        internal override bool Async => false;
+
+        internal override bool Check(List<byte> buf)
+        {
+            // Subcommand byte 4 equal to 1 marks a max reply.
+            return buf[0] == 0x12 && buf[1] == 0x00 && buf[2] == 0x04 && buf[3] == 0x02 && buf[4] == 0x01;
+        }
+
+        internal override bool Handle(List<byte> buf)
+        {
+            return buf[6] == 0; ;
+        }
+
+        internal override List<byte[]> Send()
+        {
+            var result = new List<byte[]>();
+            var buf = new byte[SendLength];
+            buf[0] = 0x12;
+            buf[2] = 0x04;
+            buf[3] = 0x02;
+            // No step is sent; only the subcommand distinguishes max from min.
+            buf[4] = 0x01;
+            buf[SendLength - 2] = 0xff;
+            // Computing the checksum last keeps it valid for the finished frame.
+            buf[SendLength - 1] = CmdHelper.Sum(buf);
+            result.Add(buf);
+            return result;
+        }
+    }
+}
