@@ -42,8 +42,8 @@ namespace Singlechips.Cmd
             data[1] = 0x06;
             data[2] = 0x02;
             data[3] = 0x00;
-            // Preview is sent as 0 and every other connection type as 1.
-            data[4] = (byte)(connectionType == EnumConnectionType.Preview ? 0 : 1);
+            // PC_IN is sent as 0 and PC_OUT as 1, as ReadConnectionType reads them.
+            data[4] = (byte)(connectionType == EnumConnectionType.PC_IN ? 0 : 1);
             data[SendLength - 2] = 0xff;
             data[SendLength - 1] = CmdHelper.Sum(data);
             result.Add(data);

@@ -25,7 +25,7 @@ namespace Singlechips.Structs
         /// 16
         /// </summary>
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
-        public StructWavelength[] Wavelength;
+        public StructWaveLength[] Wavelength;
         /// <summary>
         /// 16
         /// </summary>

@@ -1,0 +1,63 @@
+using Singlechips;
+using StepMotors;
+using System;
+using System.Threading.Tasks;
+
+namespace Example
+{
+    /// <summary>
+    /// One short section per library: dotnet run --project example -- &lt;section&gt; [port]
+    /// </summary>
+    public static class Program
+    {
+        public static async Task<int> Main(string[] args)
+        {
+            switch (args.Length > 0 ? args[0] : "")
+            {
+                case "stepmotor":
+                    return await StepMotorSection(args[1]);
+                case "singlechip":
+                    return await SinglechipSection(args[1]);
+                default:
+                    Console.WriteLine("usage: <hyperspectral|cameras|stepmotor|singlechip> [port]");
+                    return 1;
+            }
+        }
+
+        private static async Task<int> StepMotorSection(string port)
+        {
+            var motor = new StepMotor(1, 5f);
+            if (!await motor.Open(port))
+            {
+                Console.WriteLine("no controller on " + port);
+                return 1;
+            }
+            await motor.Rest();
+            await motor.MoveAbs(10f);
+            Console.WriteLine($"position {motor.Position} pulses = {motor.Pulses2Millimeter(motor.Position)} mm");
+            await motor.Close();
+            return 0;
+        }
+
+        private static async Task<int> SinglechipSection(string port)
+        {
+            var chip = new Singlechip();
+            if (!await chip.Open(port))
+            {
+                Console.WriteLine("no board on " + port);
+                return 1;
+            }
+            Console.WriteLine($"{chip.Info.DisplayModel} {chip.Info.SerialNumber} software {chip.Info.SoftwareVersion}");
+            var complete = new TaskCompletionSource<bool>();
+            chip.MeasureComplete += status =>
+            {
+                Console.WriteLine("measure complete: " + status);
+                complete.TrySetResult(true);
+            };
+            await chip.SendMeasure();
+            await Task.WhenAny(complete.Task, Task.Delay(10000));
+            chip.Close();
+            return complete.Task.IsCompleted ? 0 : 1;
+        }
+    }
+}
