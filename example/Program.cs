@@ -1,3 +1,5 @@
+using Hyperspectral.Index;
+using Hyperspectral.Tools;
 using Singlechips;
 using StepMotors;
 using System;
@@ -14,6 +16,8 @@ namespace Example
         {
             switch (args.Length > 0 ? args[0] : "")
             {
+                case "hyperspectral":
+                    return HyperspectralSection();
                 case "stepmotor":
                     return await StepMotorSection(args[1]);
                 case "singlechip":
@@ -22,6 +26,20 @@ namespace Example
                     Console.WriteLine("usage: <hyperspectral|cameras|stepmotor|singlechip> [port]");
                     return 1;
             }
+        }
+
+        private static int HyperspectralSection()
+        {
+            var index = new SoilPHIndex();
+            foreach (var param in index.GetIndexParams())
+            {
+                Console.WriteLine($"{param.Name} {param.Value} nm: {param.DescriptionEN}");
+            }
+            var blue = Calculate.ReflexCalibration(600f, 100f, 1100f, 0.99f);
+            var infrared = Calculate.ReflexCalibration(800f, 100f, 1100f, 0.99f);
+            Console.WriteLine($"reflectance blue {blue}, infrared {infrared}: soil pH {index.Calculate(blue, infrared)}");
+            Console.WriteLine("spectral angle " + Calculate.SpectralAngle(new[] { blue, infrared }, new[] { 0.5f, 0.7f }));
+            return 0;
         }
 
         private static async Task<int> StepMotorSection(string port)

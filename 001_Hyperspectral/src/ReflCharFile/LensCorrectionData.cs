@@ -65,7 +65,9 @@ namespace Hyperspectral.ReflCharFile
             Header = header;
             int lines = header.Type == LensCorrectionHeader.CorrectionType.Suface ? Lines + 1 : Lines;
             _savedTags = new bool[lines];
-            _raw = MemoryMappedFile.CreateOrOpen(mapName, (long)lines * SizeOfLine, MemoryMappedFileAccess.ReadWrite);
+            // The name only labels a scratch map; where names are not supported the map is unnamed.
+            _raw = OperatingSystem.IsWindows() ? MemoryMappedFile.CreateOrOpen(mapName, (long)lines * SizeOfLine, MemoryMappedFileAccess.ReadWrite)
+                : MemoryMappedFile.CreateNew(null, (long)lines * SizeOfLine, MemoryMappedFileAccess.ReadWrite);
             _readOnly = false;
         }
 

@@ -1,0 +1,11 @@
+using System;
+
+namespace Hyperspectral.Expections
+{
+    public class DataTypeExpection : Exception
+    {
+        public DataTypeExpection(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.IO.MemoryMappedFiles;
+using System.Security.Cryptography;
+
+namespace Hyperspectral.Tools
+{
+    public static class Extensions
+    {
+        /// <summary>
+        /// 浮点数组的字节
+        /// </summary>
+        public static byte[] ToByteArray(this float[] data)
+        {
+            var bytes = new byte[data.Length * 4];
+            Buffer.BlockCopy(data, 0, bytes, 0, bytes.Length);
+            return bytes;
+        }
+
+        /// <summary>
+        /// 字节的MD5摘要，十六进制文本
+        /// </summary>
+        public static string ToMd5(this byte[] data)
+        {
+            return Convert.ToHexString(MD5.HashData(data));
+        }
+
+        /// <summary>
+        /// 释放AcquirePointer获得的指针并关闭视图流
+        /// </summary>
+        public static void ReleaseStream(this MemoryMappedViewStream stream)
+        {
+            stream.SafeMemoryMappedViewHandle.ReleasePointer();
+            stream.Dispose();
+        }
+    }
+}
