@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 using Cameras.Tools;
+using Hyperspectral.Tools;
 
 namespace Cameras
 {

@@ -64,6 +64,11 @@ namespace Cameras
         protected readonly BrireToInf Inf;
 
         /// <summary>
+        /// 错误信息：错误代码的名称
+        /// </summary>
+        protected static readonly Func<EnumResultErrorCode, string> ResultErrorMessage = code => code.ToString();
+
+        /// <summary>
         /// 相机开启
         /// </summary>
         public event CameraOpenedEvent CameraOpened;

@@ -120,8 +120,8 @@ namespace Cameras.Zenlano.Expands
         }
 
         /// <summary>
-        /// Width and height come from GetHRoi and GetVRoi, so they are multiplied by the binning
-        /// factor, not divided as in GetRoi.
+        /// Width and height come from GetHRoi and GetVRoi, so they are divided by the binning
+        /// factor, as in GetRoi.
         /// </summary>
         public bool GetWidth(out int width)
         {
@@ -372,10 +372,9 @@ namespace Cameras.Zenlano.Expands
             height = 0;
             uint x = 0, y = 0, w = 0, h = 0;
             bool returnValue = ZenlanoCamSdk.ZenlanoCam_ReturnRoiInf(ref x, ref y, ref w, ref h);
-            // These are multiplied by the binning factor, the opposite of GetRoi, so the two
-            // methods give different numbers whenever binning is above 1.
-            top = (int)(y) * this.BandBinning;
-            height = (int)(h) * this.BandBinning;
+            // Divided by the binning factor, as in GetRoi.
+            top = (int)(y) / this.BandBinning;
+            height = (int)(h) / this.BandBinning;
             return returnValue;
         }
 
@@ -392,8 +391,8 @@ namespace Cameras.Zenlano.Expands
             width = 0;
             uint x = 0, y = 0, w = 0, h = 0;
             bool returnValue = ZenlanoCamSdk.ZenlanoCam_ReturnRoiInf(ref x, ref y, ref w, ref h);
-            left = (int)(x)*this.SampleBinning;
-            width = (int)(w) *this.SampleBinning;
+            left = (int)(x) / this.SampleBinning;
+            width = (int)(w) / this.SampleBinning;
             return returnValue;
         }
 

@@ -1,0 +1,4 @@
+using Xunit;
+
+// The SDK stand-ins simulate one device each, shared by every test.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
