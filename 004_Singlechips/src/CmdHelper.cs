@@ -8,7 +8,7 @@ namespace Singlechips
     /// <summary>
     /// 向下位机发送指令的辅助类
     /// </summary>
-    public class CmdHelper
+    public static class CmdHelper
     {
         /// <summary>
         /// 将一个Byte数组分割成指定长度的多个Byte数组
@@ -80,7 +80,7 @@ namespace Singlechips
         /// </summary>
         /// <param name="duf"></param>
         /// <returns></returns>
-        public static string Bytes2String(byte[] duf)
+        public static string Bytes2String(this byte[] duf)
         {
             if (duf == null) return string.Empty;
             // The text ends at the first zero byte. With no zero byte, the whole array is used.
@@ -103,7 +103,7 @@ namespace Singlechips
         /// <param name="len"></param>
         /// <param name="encoding"></param>
         /// <returns></returns>
-        public static byte[] String2Bytes(string content, int len, string encoding = "utf-8")
+        public static byte[] String2Bytes(this string content, int len, string encoding = "utf-8")
         {
             // The result is always len bytes long. A shorter encoding leaves zero padding, and a
             // longer one is cut off at len.

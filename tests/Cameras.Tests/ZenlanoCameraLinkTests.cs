@@ -80,9 +80,9 @@ namespace Cameras.Tests
             Assert.Contains(EnumParamType.AcquisitionFrameRate, changes);
             Assert.Contains(EnumParamType.BandDirection, changes);
 
-            var frames = ZenlanoCameraTests.Grab(camera, 3);
+            var frames = CameraJob.Grab(camera, 3);
             Assert.All(frames, f => Assert.Equal((640, 40, 640 * 40 * 2, EnumPixelFormat.Mono14), (f.Samples, f.Bands, f.Values.Length, f.PixelFormat)));
-            Assert.InRange(ZenlanoCameraTests.Mean(frames[0]), 1, 16383);
+            Assert.InRange(CameraJob.Mean(frames[0]), 1, 16383);
             Assert.True(frames[2].Milliseconds > frames[0].Milliseconds);
             camera.CloseCamera();
             Assert.Equal(new[] { "opened", "started", "stopped", "closed" }, events);

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Xunit;
 
 namespace Cameras.Tests
@@ -21,42 +20,6 @@ namespace Cameras.Tests
         private static BrireToInf Inf(ICameraInfo info)
         {
             return new BrireToInf { SensorSN = info.SensorSN, SensorType = EnumSensorType.CamTH, Bands = 128, Coefficients = new[] { 400f, 5f } };
-        }
-
-        private static BandZone Zone(int index, int offset, int size)
-        {
-            return new BandZone(index, true, new Integer(0, 0, 0, offset), new Integer(0, 0, 0, size));
-        }
-
-        /// <summary>
-        /// Grabs until count frames have arrived, then stops.
-        /// </summary>
-        internal static List<GrabData> Grab(Camera camera, int count)
-        {
-            var frames = new List<GrabData>();
-            var done = new ManualResetEventSlim();
-            GrabedDataEvent handler = data =>
-            {
-                lock (frames)
-                {
-                    frames.Add(data);
-                    if (frames.Count >= count)
-                    {
-                        done.Set();
-                    }
-                }
-            };
-            camera.GrabedData += handler;
-            camera.StartGrab();
-            Assert.True(done.Wait(5000));
-            camera.StopGrab();
-            camera.GrabedData -= handler;
-            return frames;
-        }
-
-        internal static double Mean(GrabData frame)
-        {
-            return Enumerable.Range(0, frame.Values.Length / 2).Average(i => BitConverter.ToUInt16(frame.Values, 2 * i));
         }
 
         [Fact]
@@ -101,7 +64,7 @@ namespace Cameras.Tests
             var changes = new List<EnumParamType[]>();
             camera.ParamChanged += types => changes.Add(types);
 
-            camera.OpenCamera(new ExposureTime(0, 0, 2000), new Gain(0, 0, 50), new BandBinning(null, EnumBinning.Binning2), Zone(1, 10, 20));
+            camera.OpenCamera(new ExposureTime(0, 0, 2000), new Gain(0, 0, 50), new BandBinning(null, EnumBinning.Binning2), CameraJob.Zone(1, 10, 20));
             Assert.Equal(new[] { "opened" }, events);
             Assert.Empty(changes);
             Assert.Equal((2000f, 10f), (camera.GetExposureTime().Value, camera.GetExposureTime().Min));
@@ -147,12 +110,12 @@ namespace Cameras.Tests
                 "Wavelength,BandDirection", "Wavelength,BandDirection",
             }, changes.Select(c => string.Join(",", c)));
 
-            var frames = Grab(camera, 3);
+            var frames = CameraJob.Grab(camera, 3);
             Assert.All(frames, f => Assert.Equal((320, 20, 320 * 20 * 2, EnumPixelFormat.Mono12), (f.Samples, f.Bands, f.Values.Length, f.PixelFormat)));
             Assert.True(frames[2].Milliseconds > frames[0].Milliseconds);
             camera.SetExposureTime(2000f);
-            var brighter = Grab(camera, 1)[0];
-            Assert.Equal(2.0, Mean(brighter) / Mean(frames[0]), 1);
+            var brighter = CameraJob.Grab(camera, 1)[0];
+            Assert.Equal(2.0, CameraJob.Mean(brighter) / CameraJob.Mean(frames[0]), 1);
             Assert.Equal(new[] { "opened", "started", "stopped", "started", "stopped" }, events);
             camera.CloseCamera();
             Assert.Equal("closed", events.Last());
@@ -181,7 +144,7 @@ namespace Cameras.Tests
             camera.OpenCamera(new ExposureTime(0, 0, 5000), new BandBinning(null, EnumBinning.Binning2));
             Assert.Equal(EnumBinning.Binning1, camera.GetBandBinning().Value);
             Assert.Equal(new[] { 600f, 400f, 500f }, camera.GetWavelength().Wavelengths);
-            var frame = Grab(camera, 1)[0];
+            var frame = CameraJob.Grab(camera, 1)[0];
             camera.CloseCamera();
             Assert.Equal((3, 320 * 3 * 2), (frame.Bands, frame.Values.Length));
             // The rows come in the order of the fixed wavelengths; the scene brightens with the row.
@@ -197,7 +160,7 @@ namespace Cameras.Tests
             inf.ReverseY = true;
             var camera = new ZenlanoCamera(info, inf);
             // Binning goes before the band ROI whatever the order given, so the zone is in binned rows.
-            camera.OpenCamera(Zone(0, 4, 20), new BandBinning(null, EnumBinning.Binning2));
+            camera.OpenCamera(CameraJob.Zone(0, 4, 20), new BandBinning(null, EnumBinning.Binning2));
             Assert.Equal(20u, camera.GetBands().Value);
             Assert.Equal(EnumDirection.Reverse, camera.GetBandDirection().Value);
             Assert.Equal(EnumDirection.Original, camera.GetSampleDirection().Value);
@@ -219,16 +182,16 @@ namespace Cameras.Tests
             var camera = new ZenlanoCamera(info, Inf(info));
             camera.OpenCamera(new BandBinning(null, EnumBinning.Binning1));
             // Offset pulled in so the zone fits the 128 rows, sizes and offsets rounded down to the step of 2.
-            Assert.True(camera.SetBandROI(Zone(1, 120, 21)));
+            Assert.True(camera.SetBandROI(CameraJob.Zone(1, 120, 21)));
             var zone = camera.GetBandROI().BandZones.Single(z => z.Enable);
             Assert.Equal((1, 106, 20), (zone.Index, zone.Offset.Value, zone.Size.Value));
             Assert.Equal(20u, camera.GetBands().Value);
             // An overlapping zone merges with it into one read-out span of rows 90 to 125.
-            Assert.True(camera.SetBandROI(Zone(2, 90, 30)));
+            Assert.True(camera.SetBandROI(CameraJob.Zone(2, 90, 30)));
             Assert.Equal(36u, camera.GetBands().Value);
             Assert.Equal(2, camera.GetBandROI().BandZones.Count(z => z.Enable));
             // A separate zone adds its own rows; the wavelengths follow the zones.
-            Assert.True(camera.SetBandROI(Zone(3, 0, 10)));
+            Assert.True(camera.SetBandROI(CameraJob.Zone(3, 0, 10)));
             Assert.Equal(46u, camera.GetBands().Value);
             Assert.Equal(46, camera.GetWavelength().Wavelengths.Length);
             // A zone disabled goes back to the full height.
@@ -252,7 +215,7 @@ namespace Cameras.Tests
             Assert.Equal(new[] { 430f, 400f }, wavelengths);
             pixels = wavelengths = new[] { 400f, 405f, 410f, 415f, 420f };
             Assert.Equal(new[] { 0, 2, 4 }, WavelengthHandler.GetFixedWavelengths(ref pixels, ref wavelengths, 3, 10f, 400f));
-            var zones = new List<BandZone> { Zone(0, 3, 1), Zone(1, 0, 2), new BandZone(2, false, new Integer(0, 0, 0, 1), new Integer(0, 0, 0, 1)) };
+            var zones = new List<BandZone> { CameraJob.Zone(0, 3, 1), CameraJob.Zone(1, 0, 2), new BandZone(2, false, new Integer(0, 0, 0, 1), new Integer(0, 0, 0, 1)) };
             Assert.Equal(new[] { 1f, 2f, 4f }, WavelengthHandler.WaveLengthROI(new[] { 1f, 2f, 3f, 4f, 5f }, zones));
             Assert.Equal(new[] { 1f, 2f }, WavelengthHandler.WaveLengthROI(new[] { 1f, 2f }, zones.Skip(2).ToList()));
 

@@ -1,5 +1,6 @@
 using Cameras.Structs;
 using Cameras.Tools;
+using Singlechips;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -1383,7 +1384,7 @@ namespace Cameras.Toupcam
                 SensorSN = inf.SensorSN.String2Bytes(60, "utf-8"),/**< sensor serial number. */
                 FixedCount = (ushort)inf.FixedCount,/**< fixed wavelength count*/
                 FixedWavelengths = figflWaved,/**< fixed wavelength*/
-                CreateTime = BytesHandler.ConvertDateTimeInt(inf.CreateTime),/**< create time*/
+                CreateTime = CmdHelper.ConvertDateTimeInt(inf.CreateTime),/**< create time*/
                 Reserve = new byte[40]/**< reserved*/
             };
 
@@ -1436,7 +1437,7 @@ namespace Cameras.Toupcam
                         Description = oinf.Description.Bytes2String(),
                         ReverseX = oinf.ReverseX == 0x01,
                         ReverseY = oinf.ReverseY == 0x01,
-                        CreateTime = BytesHandler.ConvertIntDateTime(oinf.CreateTime),
+                        CreateTime = CmdHelper.ConvertIntDateTime(oinf.CreateTime),
                         IsPrototype = (oinf.Properties & 0x01) == 0x01,
                         IsNeutral = (oinf.Properties & 0x02) == 0x02
                     };
