@@ -57,9 +57,9 @@ namespace Cameras.Ruichuang
 
                             GigE = new GigEInfo()
                             {
-                                SysIp = sysip.IPAddress[0],
-                                SysMask = sysip.IPv4Mask[0],
-                                SysGateway = sysip.GatewayAddresses[0],
+                                SysIp = (uint)IPAddress.NetworkToHostOrder(BitConverter.ToInt32(IPAddress.Parse(sysip.IPAddress[0]).GetAddressBytes(), 0)),
+                                SysMask = (uint)IPAddress.NetworkToHostOrder(BitConverter.ToInt32(IPAddress.Parse(sysip.IPv4Mask[0]).GetAddressBytes(), 0)),
+                                SysGateway = (uint)IPAddress.NetworkToHostOrder(BitConverter.ToInt32(IPAddress.Parse(sysip.GatewayAddresses[0]).GetAddressBytes(), 0)),
 
                                 Ip = GigeInfo.NetworkConfig.IP,
                                 Mask = GigeInfo.NetworkConfig.SubnetMask,
