@@ -14,10 +14,11 @@ namespace Cameras.Tests
     {
         /// <summary>
         /// Opens the camera with an exposure and a band zone, checks the zone's bands and
-        /// wavelengths and the frames grabbed, sets every setting to each of its choices and reads
-        /// it back, closes it, and checks the events; returns the frames.
+        /// wavelengths and the frames grabbed (and a software-triggered frame), sets every setting
+        /// to each of its choices and reads it back, closes it, and checks the events; returns the
+        /// frames.
         /// </summary>
-        public static List<GrabData> Run(Camera camera, float exposure, BandZone zone)
+        public static List<GrabData> Run(Camera camera, float exposure, BandZone zone, bool softwareTrigger)
         {
             var events = new List<string>();
             camera.CameraOpened += () => events.Add("opened");
@@ -42,13 +43,31 @@ namespace Cameras.Tests
             var frames = Grab(camera, 3);
             Assert.All(frames, f => Assert.Equal((samples, zone.Size.Value, samples * zone.Size.Value * bytes), (f.Samples, f.Bands, f.Values.Length)));
             Assert.True(frames[2].Milliseconds > frames[0].Milliseconds);
+            if (softwareTrigger)
+            {
+                // In trigger mode a frame comes for each software trigger only.
+                Assert.True(camera.SetTriggerMode(EnumTriggerMode.Line1));
+                var count = 0;
+                GrabedDataEvent handler = data => Interlocked.Increment(ref count);
+                camera.GrabedData += handler;
+                camera.StartGrab();
+                Thread.Sleep(300);
+                Assert.Equal(0, count);
+                Assert.True(camera.SoftwareTrigger());
+                Thread.Sleep(300);
+                Assert.Equal(1, count);
+                camera.StopGrab();
+                camera.GrabedData -= handler;
+                Assert.True(camera.SetTriggerMode(EnumTriggerMode.Off));
+            }
 
             SetAndGetEach(camera);
             Assert.Contains(EnumParamType.Gain, changes);
             Assert.Contains(EnumParamType.BandDirection, changes);
             camera.CloseCamera();
             Assert.False(camera.IsOpen);
-            Assert.Equal(new[] { "opened", "started", "stopped", "closed" }, events);
+            var grabs = softwareTrigger ? new[] { "started", "stopped", "started", "stopped" } : new[] { "started", "stopped" };
+            Assert.Equal(grabs.Prepend("opened").Append("closed"), events);
             return frames;
         }
 

@@ -23,7 +23,7 @@ namespace Cameras.Tests
             Assert.NotEqual(info.GigE.SysIp, info.GigE.Ip);
 
             var inf = new BrireToInf { SensorSN = info.SensorSN, SensorType = EnumSensorType.CamR, Bands = 100, Coefficients = new[] { 400f, 5f } };
-            var frames = CameraJob.Run(new RuichuangCamera(info, inf), 2000f, CameraJob.Zone(0, 20, 40));
+            var frames = CameraJob.Run(new RuichuangCamera(info, inf), 2000f, CameraJob.Zone(0, 20, 40), true);
             Assert.InRange(CameraJob.Mean(frames[0]), 1, 4095);
         }
 

@@ -27,7 +27,7 @@ namespace Cameras.Tests
             Assert.Equal(("2025A0117", EnumSensorType.CamT, EnumConnectionMethod.Usb30, false), (info.SensorSN, info.SensorType, info.ConnectionMethod, info.USB30_OVER_USB20));
             Assert.Equal(("SIM1280KMA", "1.3"), (info.SensorModel, info.FpgaVersion));
             var inf = new BrireToInf { SensorSN = info.SensorSN, SensorType = EnumSensorType.CamT, Bands = 96, Coefficients = new[] { 400f, 5f } };
-            var frames = CameraJob.Run(new ToupcamCamera(info, inf), 2000f, CameraJob.Zone(0, 16, 32));
+            var frames = CameraJob.Run(new ToupcamCamera(info, inf), 2000f, CameraJob.Zone(0, 16, 32), false);
             Assert.InRange(CameraJob.Mean(frames[0]), 1, 4095);
         }
 
