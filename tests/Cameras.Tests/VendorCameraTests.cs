@@ -1,5 +1,7 @@
 using Cameras.Basler;
+using Cameras.Hamamatsu;
 using Cameras.Hikrobot;
+using Cameras.MindVision;
 using System.Linq;
 using Xunit;
 
@@ -30,6 +32,23 @@ namespace Cameras.Tests
             var info = new HikrobotEnumerate().GetCameras().Single();
             Assert.Equal(("K74201318", EnumSensorType.CamH, EnumConnectionMethod.GigE), (info.SensorSN, info.SensorType, info.ConnectionMethod));
             CameraJob.Run(new HikrobotCamera(info, Inf(info, 96)), 1500f, CameraJob.Zone(0, 12, 40), true);
+        }
+
+        [Fact]
+        public void C9_HamamatsuCameraJob()
+        {
+            // The SDK's "S/N: 000917" is listed as 000917.
+            var info = new HamamatsuEnumerate().GetCameras().Single();
+            Assert.Equal(("000917", EnumSensorType.CamHam, EnumConnectionMethod.USB3), (info.SensorSN, info.SensorType, info.ConnectionMethod));
+            CameraJob.Run(new HamamatsuCamera(info, Inf(info, 120)), 1500f, CameraJob.Zone(0, 40, 24), true);
+        }
+
+        [Fact]
+        public void C10_MindVisionCameraJob()
+        {
+            var info = new MindVisionEnumerate().GetCameras().Single();
+            Assert.Equal(("MV0423105", EnumSensorType.CamMV, EnumConnectionMethod.USB3), (info.SensorSN, info.SensorType, info.ConnectionMethod));
+            CameraJob.Run(new MindVisionCamera(info, Inf(info, 64)), 1500f, CameraJob.Zone(0, 4, 16), true);
         }
     }
 }
