@@ -190,8 +190,7 @@ namespace CameraSdks
 
         /// <summary>
         /// The next frame: when due at the frame rate, or on a software trigger in trigger mode;
-        /// null when none comes within the timeout or the camera is not grabbing. Mono8 has one
-        /// byte a pixel, the other formats two.
+        /// null when none comes within the timeout or the camera is not grabbing.
         /// </summary>
         public byte[] Frame(int timeout, out int width, out int height)
         {
@@ -216,9 +215,36 @@ namespace CameraSdks
             {
                 clock.Wait(floats["AcquisitionFrameRate"]);
             }
+            return Render();
+        }
+
+        /// <summary>
+        /// For a frame grabber that paces itself: whether the camera sends a frame now (free
+        /// running, or a software trigger pending, which this takes).
+        /// </summary>
+        public bool TakeFrame()
+        {
+            lock (sync)
+            {
+                if (!grabbing || (enums["TriggerMode"] == "On" && triggers == 0))
+                {
+                    return false;
+                }
+                triggers = Math.Max(0, triggers - 1);
+                return true;
+            }
+        }
+
+        public double FrameRate => floats["AcquisitionFrameRate"];
+
+        /// <summary>
+        /// The image as the settings make it now: Mono8 has one byte a pixel, the other formats two.
+        /// </summary>
+        public byte[] Render()
+        {
             int bh = Binning("BinningHorizontal"), bv = Binning("BinningVertical");
             var bits = enums["PixelFormat"] == "Mono8" ? 8 : enums["PixelFormat"] == "Mono12" ? 12 : 16;
-            var frame = SimulatedSensor.Frame(SimulatedSensor.Positions(0, width, bh, integers["ReverseX"] == 1), SimulatedSensor.Positions(integers["OffsetY"] * bv, height, bv, integers["ReverseY"] == 1),
+            var frame = SimulatedSensor.Frame(SimulatedSensor.Positions(0, integers["Width"], bh, integers["ReverseX"] == 1), SimulatedSensor.Positions(integers["OffsetY"] * bv, integers["Height"], bv, integers["ReverseY"] == 1),
                 bh, bv, false, floats["ExposureTime"], Math.Pow(10, floats["Gain"] / 20), bits);
             return bits == 8 ? frame.Where((b, i) => i % 2 == 0).ToArray() : frame;
         }

@@ -2,6 +2,9 @@ using Cameras.Basler;
 using Cameras.Hamamatsu;
 using Cameras.Hikrobot;
 using Cameras.MindVision;
+using Cameras.ThermoGroup;
+using Cameras.ToupcamCameraLink;
+using Cameras.ToupcamCameraLink.Entitys;
 using System.Linq;
 using Xunit;
 
@@ -49,6 +52,23 @@ namespace Cameras.Tests
             var info = new MindVisionEnumerate().GetCameras().Single();
             Assert.Equal(("MV0423105", EnumSensorType.CamMV, EnumConnectionMethod.USB3), (info.SensorSN, info.SensorType, info.ConnectionMethod));
             CameraJob.Run(new MindVisionCamera(info, Inf(info, 64)), 1500f, CameraJob.Zone(0, 4, 16), true);
+        }
+
+        [Fact]
+        public void C11_ThermoGroupCameraJob()
+        {
+            var info = new ThermoGroupEnumerate().GetCameras().Single();
+            Assert.Equal(("TG2203A51", EnumSensorType.CamTG, EnumConnectionMethod.GigE), (info.SensorSN, info.SensorType, info.ConnectionMethod));
+            CameraJob.Run(new ThermoGroupCamera(info, Inf(info, 80)), 1500f, CameraJob.Zone(0, 20, 32), true);
+        }
+
+        [Fact]
+        public void C12_ToupcamCameraLinkJob()
+        {
+            // Read through the grabber's base port.
+            var info = (ToupcamCameraLinkInfo)new ToupcamCameraLinkEnumerate().GetCameras().Single();
+            Assert.Equal(("TCL1900422", EnumSensorType.CamTCL, EnumConnectionMethod.CameraLink, "CameraLink Base Mono #1"), (info.SensorSN, info.SensorType, info.ConnectionMethod, info.Resource.ResourceName));
+            CameraJob.Run(new ToupcamCameraLinkCamera(info, Inf(info, 128)), 1500f, CameraJob.Zone(0, 32, 48), true);
         }
     }
 }

@@ -4,6 +4,7 @@
 // not the grabber maker's SDK.
 using CameraSdks;
 using Cameras.Entitys;
+using Cameras.ToupcamCameraLink.Expands;
 using Cameras.ZenlanoCameraLink.Expands;
 using System;
 using System.Collections.Generic;
@@ -20,7 +21,7 @@ namespace Cameras.CameraLink.Expands
         private volatile bool running;
 
         /// <summary>
-        /// Raised with each frame of Width x Height 16-bit pixels.
+        /// Raised with each frame of Width x Height pixels.
         /// </summary>
         public event Action<byte[]> EndOfFrameHandler;
 
@@ -29,13 +30,13 @@ namespace Cameras.CameraLink.Expands
         public int Height { get; private set; }
 
         /// <summary>
-        /// One grabber board with a base and a full CameraLink port; the Zenlano camera is on the
-        /// full port.
+        /// One grabber board with a base and a full CameraLink port; the Toupcam CameraLink camera is
+        /// on the base port, the Zenlano camera on the full port.
         /// </summary>
         public static List<ServerEntity> GetServers()
         {
             var server = new ServerEntity { ServerName = "Grabber_1" };
-            server.Resources.Add(new ResourceEntity { ServerName = server.ServerName, ResourceName = "CameraLink Base Mono #1" });
+            server.Resources.Add(new ResourceEntity { ServerName = server.ServerName, ResourceName = "CameraLink Base Mono #1", Camera = ToupcamCameraLinkSdk.Cable });
             server.Resources.Add(new ResourceEntity { ServerName = server.ServerName, ResourceName = "CameraLink Full Mono #1", Camera = ZenlanoComSdk.Camera });
             return new List<ServerEntity> { server };
         }
@@ -76,7 +77,7 @@ namespace Cameras.CameraLink.Expands
                 {
                     clock.Wait(resource.Camera?.Fps ?? 1);
                     var frame = resource.Camera != null && resource.Camera.Running ? resource.Camera.Frame() : null;
-                    if (running && frame != null && frame.Length == Width * Height * 2)
+                    if (running && frame != null && frame.Length % (Width * Height) == 0)
                     {
                         EndOfFrameHandler?.Invoke(frame);
                     }
