@@ -1,8 +1,14 @@
+using Cameras;
+using Cameras.Enumerates;
+using Cameras.Parms;
+using Cameras.Zenlano;
 using Hyperspectral.Index;
 using Hyperspectral.Tools;
 using Singlechips;
 using StepMotors;
 using System;
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Example
@@ -18,6 +24,8 @@ namespace Example
             {
                 case "hyperspectral":
                     return HyperspectralSection();
+                case "cameras":
+                    return CamerasSection();
                 case "stepmotor":
                     return await StepMotorSection(args[1]);
                 case "singlechip":
@@ -39,6 +47,25 @@ namespace Example
             var infrared = Calculate.ReflexCalibration(800f, 100f, 1100f, 0.99f);
             Console.WriteLine($"reflectance blue {blue}, infrared {infrared}: soil pH {index.Calculate(blue, infrared)}");
             Console.WriteLine("spectral angle " + Calculate.SpectralAngle(new[] { blue, infrared }, new[] { 0.5f, 0.7f }));
+            return 0;
+        }
+
+        private static int CamerasSection()
+        {
+            // A parameter file for the Zenlano camera: its serial number and wavelength calibration.
+            var sensorSN = new ZenlanoEnumerate().GetCameras().First().SensorSN;
+            var file = Path.Combine(Path.GetTempPath(), "zenlano.briretoinf");
+            BrireToInf.Save(file, new BrireToInf { SensorSN = sensorSN, SensorType = EnumSensorType.CamTH, DisplayModel = "HS-Line", Bands = 128, Coefficients = new[] { 400f, 5f } });
+            var camera = CameraEnumerate.GetCameras(BrireToInf.FromFile(file)).Single();
+            camera.OpenCamera(new ExposureTime(0, 0, 2000f));
+            var frame = new TaskCompletionSource<GrabData>();
+            camera.GrabedData += data => frame.TrySetResult(data);
+            camera.StartGrab();
+            frame.Task.Wait(5000);
+            camera.StopGrab();
+            Console.WriteLine($"{camera.Info.DisplayModel} {camera.Info.SensorSN}: frame of {frame.Task.Result.Samples} samples x {frame.Task.Result.Bands} bands, {frame.Task.Result.Values.Length} bytes");
+            Console.WriteLine("first wavelengths: " + string.Join(", ", camera.GetWavelength().Wavelengths.Take(5)));
+            camera.CloseCamera();
             return 0;
         }
 
