@@ -130,9 +130,9 @@ namespace StepMotors
 							break;
 					}
 					_stream.SendCmd(new SetSubdivisionCmd(_slaveAddress, (short)subdivision));
-					// The local copy stores the requested value even when it fell back to index 3,
-					// so pulse conversions use that value.
-					_subdivision = value;
+					// The local copy stores the subdivision of the index sent, 8 when it fell back to
+					// index 3, so pulse conversions match the controller.
+					_subdivision = 1 << subdivision;
 				} catch (Exception e) {
 					throw new Exception("设置细分失败", e);
 				}

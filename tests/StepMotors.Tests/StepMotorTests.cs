@@ -94,10 +94,11 @@ namespace StepMotors.Tests {
 				var motor = new StepMotor(1, 5f, subdivision: 4);
 				Assert.True(await motor.Open(pair.Port));
 				Assert.Equal(4, motor.Subdivision);
-				// An unknown subdivision is sent as the index of 8, but conversions keep the value.
+				Assert.Equal(160, motor.Millimeter2Pulses(1f));
+				// An unknown subdivision falls back to 8, on the controller and in the conversions.
 				motor.Subdivision = 3;
 				Assert.Equal(8, motor.Subdivision);
-				Assert.Equal(120, motor.Millimeter2Pulses(1f));
+				Assert.Equal(320, motor.Millimeter2Pulses(1f));
 				await motor.Close();
 			}
 		}
