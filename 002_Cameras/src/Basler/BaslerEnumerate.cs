@@ -13,7 +13,6 @@ namespace Cameras.Basler
             {
                 SensorType = EnumSensorType.CamB,
                 SensorSN = d.SerialNumber,
-                ModelName = d.Model,
                 ConnectionMethod = d.DeviceClass == "BaslerGigE" ? EnumConnectionMethod.GigE : EnumConnectionMethod.USB3,
             }).ToList();
         }

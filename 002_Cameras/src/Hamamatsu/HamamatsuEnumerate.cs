@@ -17,7 +17,6 @@ namespace Cameras.Hamamatsu
                 Index = x.i,
                 SensorType = EnumSensorType.CamHam,
                 SensorSN = x.d.SerialNumber.Replace("S/N:", "").Trim(),
-                ModelName = x.d.Model,
                 ConnectionMethod = x.d.Bus.StartsWith("USB3") ? EnumConnectionMethod.USB3 : EnumConnectionMethod.USB2,
             }).ToList();
         }

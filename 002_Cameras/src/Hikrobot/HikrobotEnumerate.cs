@@ -16,7 +16,6 @@ namespace Cameras.Hikrobot
             {
                 SensorType = EnumSensorType.CamH,
                 SensorSN = d.SerialNumber,
-                ModelName = d.Model,
                 ConnectionMethod = d.Layer == HikrobotLayer.GigE ? EnumConnectionMethod.GigE : EnumConnectionMethod.USB3,
             }).ToList();
         }

@@ -13,7 +13,6 @@ namespace Cameras.MindVision
             {
                 SensorType = EnumSensorType.CamMV,
                 SensorSN = d.SerialNumber,
-                ModelName = d.Model,
                 ConnectionMethod = d.PortType.StartsWith("USB3") ? EnumConnectionMethod.USB3 : EnumConnectionMethod.USB2,
             }).ToList();
         }

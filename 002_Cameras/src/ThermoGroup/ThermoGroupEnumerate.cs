@@ -13,7 +13,6 @@ namespace Cameras.ThermoGroup
             {
                 SensorType = EnumSensorType.CamTG,
                 SensorSN = d.SerialNumber,
-                ModelName = d.Model,
                 ConnectionMethod = d.Interface == "GigE" ? EnumConnectionMethod.GigE : EnumConnectionMethod.USB3,
             }).ToList();
         }

@@ -19,7 +19,6 @@ namespace Cameras.ToupcamCameraLink
             {
                 SensorType = EnumSensorType.CamTCL,
                 SensorSN = d.SerialNumber,
-                ModelName = d.Model,
                 Resource = resource,
                 ConnectionMethod = EnumConnectionMethod.CameraLink,
             }).ToList();

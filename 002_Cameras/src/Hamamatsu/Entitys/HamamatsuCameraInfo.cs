@@ -11,8 +11,6 @@ namespace Cameras.Hamamatsu.Entitys
 
         public EnumConnectionMethod ConnectionMethod { get; set; }
 
-        public string ModelName { get; set; }
-
         public int Index { get; set; }
     }
 }

@@ -10,7 +10,5 @@ namespace Cameras.Hikrobot.Entitys
         public string SensorSN { get; set; }
 
         public EnumConnectionMethod ConnectionMethod { get; set; }
-
-        public string ModelName { get; set; }
     }
 }

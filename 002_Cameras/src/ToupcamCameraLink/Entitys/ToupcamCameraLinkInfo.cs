@@ -13,8 +13,6 @@ namespace Cameras.ToupcamCameraLink.Entitys
 
         public EnumConnectionMethod ConnectionMethod { get; set; }
 
-        public string ModelName { get; set; }
-
         public ResourceEntity Resource { get; set; }
     }
 }
