@@ -61,8 +61,14 @@ namespace Example
             var frame = new TaskCompletionSource<GrabData>();
             camera.GrabedData += data => frame.TrySetResult(data);
             camera.StartGrab();
-            frame.Task.Wait(5000);
+            var grabbed = frame.Task.Wait(5000);
             camera.StopGrab();
+            if (!grabbed)
+            {
+                Console.WriteLine("no frame");
+                camera.CloseCamera();
+                return 1;
+            }
             Console.WriteLine($"{camera.Info.DisplayModel} {camera.Info.SensorSN}: frame of {frame.Task.Result.Samples} samples x {frame.Task.Result.Bands} bands, {frame.Task.Result.Values.Length} bytes");
             Console.WriteLine("first wavelengths: " + string.Join(", ", camera.GetWavelength().Wavelengths.Take(5)));
             camera.CloseCamera();
