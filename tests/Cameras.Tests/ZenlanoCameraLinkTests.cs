@@ -21,11 +21,6 @@ namespace Cameras.Tests
             return new BrireToInf { SensorSN = "7C21E4", SensorType = EnumSensorType.CamTHCL, Bands = 256, Coefficients = new[] { 400f, 2f }, BandStart = bandStart, BandNumber = bandNumber };
         }
 
-        private static BandZone Zone(int offset, int size)
-        {
-            return new BandZone(0, true, new Integer(0, 0, 0, offset), new Integer(0, 0, 0, size));
-        }
-
         [Fact]
         public void C4_ZenlanoCameraLinkJob()
         {
@@ -42,7 +37,7 @@ namespace Cameras.Tests
             camera.ParamChanged += types => changes.AddRange(types);
 
             // The file's bands 40 to 139 are the ROI; the zone is 8 rows into it.
-            camera.OpenCamera(new ExposureTime(0, 0, 2f), new Gain(0, 0, 20), Zone(8, 40));
+            camera.OpenCamera(new ExposureTime(0, 0, 2f), new Gain(0, 0, 20), CameraJob.Zone(0, 8, 40));
             Assert.Equal(new[] { "opened" }, events);
             Assert.Equal((2f, 100f, 0.01f), (camera.GetExposureTime().Value, camera.GetExposureTime().Max, camera.GetExposureTime().Min));
             Assert.Equal((20f, 255f), (camera.GetGain().Value, camera.GetGain().Max));
@@ -97,7 +92,7 @@ namespace Cameras.Tests
             Assert.Equal((128, 100), (inf.GetBandStart(), inf.GetBandNumber()));
             camera.OpenCamera();
             Assert.Equal(100u, camera.GetBands().Max);
-            Assert.True(camera.SetBandROI(Zone(12, 20)));
+            Assert.True(camera.SetBandROI(CameraJob.Zone(0, 12, 20)));
             Assert.Equal(12, camera.GetBandROI().BandZones[0].Offset.Value);
             Assert.Equal(400f + 2 * (128 + 12), camera.GetWavelength().Wavelengths[0]);
             camera.CloseCamera();

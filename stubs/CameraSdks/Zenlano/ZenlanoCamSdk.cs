@@ -120,15 +120,7 @@ namespace Cameras.Zenlano.Expands
             clock.Wait(fps);
             lock (sync)
             {
-                var rows = new List<int>();
-                for (int i = 0; i < RoiSlots; i++)
-                {
-                    if (slotEnable[i])
-                    {
-                        rows.AddRange(Enumerable.Range((int)slotTop[i], (int)slotHeight[i]));
-                    }
-                }
-                rows = rows.Distinct().OrderBy(r => r).Where((r, i) => i % vBin == 0).ToList();
+                var rows = Rows().Where((r, i) => i % vBin == 0).ToList();
                 if (vFlip)
                 {
                     rows.Reverse();
@@ -250,13 +242,21 @@ namespace Cameras.Zenlano.Expands
         {
             lock (sync)
             {
-                var rows = Enumerable.Range(0, RoiSlots).Where(i => slotEnable[i]).SelectMany(i => Enumerable.Range((int)slotTop[i], (int)slotHeight[i])).Distinct().ToList();
+                var rows = Rows();
                 x = left;
                 y = (uint)rows.DefaultIfEmpty(0).Min();
                 w = width;
                 h = (uint)rows.Count;
             }
             return open;
+        }
+
+        /// <summary>
+        /// The sensor rows of all enabled slots, in order.
+        /// </summary>
+        private static List<int> Rows()
+        {
+            return Enumerable.Range(0, RoiSlots).Where(i => slotEnable[i]).SelectMany(i => Enumerable.Range((int)slotTop[i], (int)slotHeight[i])).Distinct().OrderBy(r => r).ToList();
         }
 
         public static bool ZenlanoCam_SendRoi(uint x, uint y, uint w, uint h)
