@@ -385,8 +385,7 @@ namespace StepMotors
 			return Task.Run(async () => {
 				if (_executing) return;
 				try {
-					// The position is truncated toward zero rather than rounded.
-					var pulses = (int)(position * OneMillimeterPulses);
+					var pulses = Millimeter2Pulses(position);
 
 					//设置复位电机位置并使能电机
 					_stream.SendCmd(new SetMotorRunningStateCmd(_slaveAddress, 1 << 2 | 1 << 1));
@@ -423,7 +422,7 @@ namespace StepMotors
 				return Task.Run(async () => {
 					if (_executing) return;
 					try {
-						var pulses = (int)(position * OneMillimeterPulses);
+						var pulses = Millimeter2Pulses(position);
 
 						//设置复位电机位置并使能电机
 						_stream.SendCmd(new SetMotorRunningStateCmd(_slaveAddress, 1 << 2 | 1 << 1));

@@ -47,18 +47,19 @@ namespace StepMotors.Tests {
 		[Fact]
 		public async Task S2_HomesAndMoves() {
 			using (var pair = new SerialPair(Controller)) {
-				var motor = new StepMotor(1, 5f);
+				// 800 pulses a millimetre: 1.05f * 800 is 839.99994 in float, so the moves must round.
+				var motor = new StepMotor(1, 4f, subdivision: 16);
 				Assert.True(await motor.Open(pair.Port));
 				motor.RunSpeed = 2000;
-				await motor.MoveAbs(5f);
-				Assert.Equal(motor.Millimeter2Pulses(5f), motor.Position);
-				await motor.MoveRel(-2f);
-				Assert.Equal(motor.Millimeter2Pulses(3f), motor.Position);
+				await motor.MoveAbs(1.05f);
+				Assert.Equal(840, motor.Position);
+				await motor.MoveRel(0.59f);
+				Assert.Equal(840 + 472, motor.Position);
 				await motor.Rest();
 				Assert.Equal(0, motor.Position);
 
 				int starts = 0, ends = 0, stops = 0;
-				await motor.MoveAbs(6f, () => Interlocked.Increment(ref starts), () => Interlocked.Increment(ref ends), () => Interlocked.Increment(ref stops));
+				await motor.MoveAbs(2.4f, () => Interlocked.Increment(ref starts), () => Interlocked.Increment(ref ends), () => Interlocked.Increment(ref stops));
 				await Task.Delay(200);
 				Assert.Equal(new[] {1, 1, 1}, new[] {starts, ends, stops});
 				Assert.Equal(1920, motor.Position);
