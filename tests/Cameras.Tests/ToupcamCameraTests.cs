@@ -29,6 +29,16 @@ namespace Cameras.Tests
             var inf = new BrireToInf { SensorSN = info.SensorSN, SensorType = EnumSensorType.CamT, Bands = 96, Coefficients = new[] { 400f, 5f } };
             var frames = CameraJob.Run(new ToupcamCamera(info, inf), 2000f, CameraJob.Zone(0, 16, 32), false);
             Assert.InRange(CameraJob.Mean(frames[0]), 1, 4095);
+
+            // One binning option bins both axes on this model, so a sample binning change resets the band zone too.
+            var camera = new ToupcamCamera(info, inf);
+            camera.OpenCamera(CameraJob.Zone(0, 16, 32));
+            Assert.True(camera.SetSampleBinning(EnumBinning.Binning2));
+            var (samples, bands) = (camera.GetSamples(), camera.GetBands());
+            Assert.Equal((128u, 48u, 48u, EnumBinning.Binning2), (samples.Max, bands.Max, bands.Value, camera.GetBandBinning().Value));
+            var frame = CameraJob.Grab(camera, 1)[0];
+            Assert.Equal(((int)samples.Value, 48, 48), (frame.Samples, frame.Bands, camera.GetWavelength().Wavelengths.Length));
+            camera.CloseCamera();
         }
 
         [Fact]

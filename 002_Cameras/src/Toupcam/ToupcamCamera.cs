@@ -238,12 +238,7 @@ namespace Cameras.Toupcam
 
         public override bool SetSampleBinning(EnumBinning binning)
         {
-            var ret = camera.SetHorizontalBinning((int)binning, null, null);
-            if (ret)
-            {
-                Changed(EnumParamType.SampleBinning, EnumParamType.Samples, EnumParamType.AcquisitionFrameRate);
-            }
-            return ret;
+            return Binned(camera.SetHorizontalBinning((int)binning, null, null));
         }
 
         public override BandBinning GetBandBinning()
@@ -252,15 +247,21 @@ namespace Cameras.Toupcam
             return new BandBinning(list, binning);
         }
 
-        /// <summary>
-        /// The ROI goes back to the full height at the new binning.
-        /// </summary>
         public override bool SetBandBinning(EnumBinning binning)
         {
-            var ret = camera.SetVerticalBinning((int)binning, null, null) && SetZone(false, 0, 0);
+            return Binned(camera.SetVerticalBinning((int)binning, null, null));
+        }
+
+        /// <summary>
+        /// One option bins both axes on some models, so after either binning is set the cached
+        /// factors follow the camera and the ROI goes back to the full height at the new binning.
+        /// </summary>
+        bool Binned(bool ret)
+        {
+            ret = ret && camera.GetHorizontalBinning(out _, out _) && camera.GetVerticalBinning(out _, out _) && SetZone(false, 0, 0);
             if (ret)
             {
-                Changed(EnumParamType.Wavelength, EnumParamType.BandBinning, EnumParamType.Bands, EnumParamType.BandROI, EnumParamType.AcquisitionFrameRate);
+                Changed(EnumParamType.SampleBinning, EnumParamType.BandBinning, EnumParamType.Samples, EnumParamType.Bands, EnumParamType.BandROI, EnumParamType.Wavelength, EnumParamType.AcquisitionFrameRate);
             }
             return ret;
         }
