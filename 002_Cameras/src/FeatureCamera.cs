@@ -145,8 +145,8 @@ namespace Cameras
         }
 
         /// <summary>
-        /// The rows a zone may use: the file's band range at the current band binning, else the
-        /// whole height.
+        /// The rows a zone may use: the file's band range at the current band binning, rounded down
+        /// to the Height step as GetWavelength rounds it, else the whole height.
         /// </summary>
         void BandRange(out int origin, out int max, out int min, out int inc)
         {
@@ -155,8 +155,8 @@ namespace Cameras
             origin = 0;
             if (Inf.GetBandNumber() > 0)
             {
-                origin = Inf.GetBandStart(int.Parse(binning));
-                max = Inf.GetBandNumber(int.Parse(binning));
+                origin = Inf.GetBandStart(int.Parse(binning)) - Inf.GetBandStart(int.Parse(binning)) % inc;
+                max = Inf.GetBandNumber(int.Parse(binning)) - Inf.GetBandNumber(int.Parse(binning)) % inc;
             }
         }
 

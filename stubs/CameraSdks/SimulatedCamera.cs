@@ -86,7 +86,7 @@ namespace CameraSdks
                 return false;
             }
             floats[name] = value;
-            floats["AcquisitionFrameRate"] = Math.Min(floats["AcquisitionFrameRate"], 1000000f / floats["ExposureTime"]);
+            LimitFrameRate();
             return true;
         }
 
@@ -125,6 +125,7 @@ namespace CameraSdks
                 return false;
             }
             integers[name] = value;
+            LimitFrameRate();
             return true;
         }
 
@@ -150,6 +151,7 @@ namespace CameraSdks
                 integers["OffsetY"] = 0;
                 integers["Width"] = SensorWidth / Binning("BinningHorizontal");
                 integers["Height"] = SensorHeight / Binning("BinningVertical");
+                LimitFrameRate();
             }
             return true;
         }
@@ -247,6 +249,15 @@ namespace CameraSdks
             var frame = SimulatedSensor.Frame(SimulatedSensor.Positions(0, integers["Width"], bh, integers["ReverseX"] == 1), SimulatedSensor.Positions(integers["OffsetY"] * bv, integers["Height"], bv, integers["ReverseY"] == 1),
                 bh, bv, false, floats["ExposureTime"], Math.Pow(10, floats["Gain"] / 20), bits);
             return bits == 8 ? frame.Where((b, i) => i % 2 == 0).ToArray() : frame;
+        }
+
+        /// <summary>
+        /// The frame rate comes down to what the exposure and the rows read out now allow.
+        /// </summary>
+        private void LimitFrameRate()
+        {
+            GetFloat("AcquisitionFrameRate", out var rate, out _, out var max);
+            floats["AcquisitionFrameRate"] = Math.Min(rate, max);
         }
 
         private int Binning(string name)

@@ -27,6 +27,15 @@ namespace Cameras.Tests
             var info = new BaslerEnumerate().GetCameras().Single();
             Assert.Equal(("24011583", EnumSensorType.CamB, EnumConnectionMethod.USB3), (info.SensorSN, info.SensorType, info.ConnectionMethod));
             CameraJob.Run(new BaslerCamera(info, Inf(info, 128)), 1500f, CameraJob.Zone(0, 8, 32), true);
+
+            // A band range off the row step of 4 opens rounded down to it, as the wavelengths are: 10 + 90 is 8 + 88.
+            var inf = Inf(info, 128);
+            (inf.BandStart, inf.BandNumber) = (10, 90);
+            var camera = new BaslerCamera(info, inf);
+            camera.OpenCamera();
+            var frame = CameraJob.Grab(camera, 1)[0];
+            Assert.Equal((88, 88), (frame.Bands, camera.GetWavelength().Wavelengths.Length));
+            camera.CloseCamera();
         }
 
         [Fact]
