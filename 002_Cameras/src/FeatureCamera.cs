@@ -155,8 +155,10 @@ namespace Cameras
             origin = 0;
             if (Inf.GetBandNumber() > 0)
             {
-                origin = Inf.GetBandStart(int.Parse(binning)) - Inf.GetBandStart(int.Parse(binning)) % inc;
-                max = Inf.GetBandNumber(int.Parse(binning)) - Inf.GetBandNumber(int.Parse(binning)) % inc;
+                origin = Inf.GetBandStart(int.Parse(binning));
+                max = Inf.GetBandNumber(int.Parse(binning));
+                origin -= origin % inc;
+                max -= max % inc;
             }
         }
 
