@@ -7,6 +7,7 @@ using Hyperspectral.Tools;
 using MathNet.Numerics.LinearAlgebra;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -69,8 +70,9 @@ namespace Hyperspectral.Tests
             Assert.True(read.VerifCorrectionData());
             read.Dispose();
 
+            // The verification code covers every byte of the line, the last one too.
             var bytes = File.ReadAllBytes(file);
-            bytes[read.Offset] ^= 0xff;
+            bytes[read.Offset + 47] ^= 0xff;
             File.WriteAllBytes(file, bytes);
             read = new LensCorrectionData(file);
             Assert.False(read.VerifCorrectionData());
@@ -107,9 +109,9 @@ namespace Hyperspectral.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => read.GetLineData(new[] { 2 }));
             read.Dispose();
 
-            // The verification code covers the start of the shared line, stored after the faces.
+            // The verification code covers the faces too: the last byte of face 0.
             var bytes = File.ReadAllBytes(file);
-            bytes[read.Offset + 2 * 16] ^= 0x01;
+            bytes[read.Offset + 15] ^= 0x01;
             File.WriteAllBytes(file, bytes);
             read = new LensCorrectionData(file);
             Assert.False(read.VerifCorrectionData());
@@ -126,7 +128,11 @@ namespace Hyperspectral.Tests
             var sifcc = new BrireToSifcc { DisplayModel = "HS-1", DeviceCode = 82, InternalSN = "I-1", InstrumentSN = "N-2", SensorSN = "S-3" };
             sifcc.Coefficients.Add(new Coefficient { Samples = 640, SampleBinning = 1, Bands = 224, BandBinning = 2, Index = 3, IsStandard = true, Values = new List<float> { 0.5f, 1.25f } });
             sifcc.Coefficients.Add(new Coefficient { Samples = 320, Values = new List<float> { 2f } });
+            // A culture with decimal commas still saves the values apart.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             BrireToSifcc.Save(file, sifcc);
+            CultureInfo.CurrentCulture = culture;
             Assert.DoesNotContain("sensor sn", File.ReadAllText(file + ".briretosifcc"));
 
             var read = BrireToSifcc.FromFile(file + ".briretosifcc");
@@ -165,6 +171,11 @@ namespace Hyperspectral.Tests
             Assert.Equal(0.9f / 900, k[0], 6);
             Assert.Equal(0.9f / 400, k[1], 6);
             Assert.Equal(0.9f - k[1] * 450, b[1], 5);
+            // Lines past the references' last lines use their last lines; a line white serves every line.
+            (k, _) = Calculate.LinearEquationFromSuface(5, whiteSuface, Reference(CorrectionHeader.CorrectionType.Suface, 1, new[] { 0f, 0f }, 0, 50, 0, 0));
+            Assert.Equal(0.9f / 550, k[1], 6);
+            (k, _) = Calculate.LinearEquationFromSuface(3, Reference(CorrectionHeader.CorrectionType.Line, 1, whiteCoefficient, 900, 450, 400, 800), null);
+            Assert.Equal(new[] { 0.001f, 0.002f, 0.002f, 0.001f }, k.Select(v => (float)Math.Round(v, 6)));
 
             // Line from a surface averages its rows (line 0 twenty times below twenty lines).
             (k, b) = Calculate.LinearEquationFromLine(whiteSuface, blackLine);
@@ -205,7 +216,9 @@ namespace Hyperspectral.Tests
         {
             Assert.Equal(0.70711f, Calculate.CosineSimularity(new[] { 1f, 0f }, new[] { 1f, 1f }), 5);
             Assert.Equal(5f, Calculate.EuclideanDistance(new[] { 0f, 0f }, new[] { 3f, 4f }));
-            Assert.Equal(87.5f, Calculate.MahalanobisDistance(new[] { 1f, 2f }, new[] { 3f, 5f }), 4);
+            // The covariance of the two spectra alone puts any two different spectra sqrt(2) apart.
+            Assert.Equal((float)Math.Sqrt(2), Calculate.MahalanobisDistance(new[] { 1f, 2f }, new[] { 3f, 5f }), 4);
+            Assert.Equal(0f, Calculate.MahalanobisDistance(new[] { 1f, 2f }, new[] { 1f, 2f }));
 
             var covariance = Calculate.CovarianceMatrix(new float[,] { { 1, 2 }, { 3, 4 }, { 5, 0 } });
             Assert.Equal(new float[,] { { 4, -2 }, { -2, 4 } }, covariance.ToArray());

@@ -297,23 +297,25 @@ namespace Hyperspectral.ReflCharFile
                 {
                     case LensCorrectionHeader.CorrectionType.Line:
                         {
-                            var lineData = GetLineData();
-                            hashBytes = md5.TransformFinalBlock(lineData.ToByteArray(), 0, lineData.Length);
+                            var lineData = GetLineData().ToByteArray();
+                            md5.TransformFinalBlock(lineData, 0, lineData.Length);
+                            hashBytes = md5.Hash;
                             progress?.Invoke(1, 1, true);
                             break;
                         }
 
                     case LensCorrectionHeader.CorrectionType.Suface:
                         {
-                            var lineData = GetLineData();
+                            var lineData = GetLineData().ToByteArray();
                             for (int i = 0; i < Lines; i++)
                             {
-                                var faceData = GetFaceData(i);
-                                md5.TransformBlock(faceData.ToByteArray(), 0, faceData.Length, hashBytes, 0); //添加一个校正块
+                                var faceData = GetFaceData(i).ToByteArray();
+                                md5.TransformBlock(faceData, 0, faceData.Length, hashBytes, 0); //添加一个校正块
                                 progress?.Invoke(i + 1, Lines + 1, false);
                             }
 
-                            hashBytes = md5.TransformFinalBlock(lineData.ToByteArray(), 0, lineData.Length);
+                            md5.TransformFinalBlock(lineData, 0, lineData.Length);
+                            hashBytes = md5.Hash;
                             progress?.Invoke(Lines + 1, Lines + 1, true);
                             break;
                         }
@@ -339,23 +341,25 @@ namespace Hyperspectral.ReflCharFile
                 {
                     case LensCorrectionHeader.CorrectionType.Line:
                         {
-                            var lineData = GetLineData();
-                            hashBytes = md5.TransformFinalBlock(lineData.ToByteArray(), 0, lineData.Length);
+                            var lineData = GetLineData().ToByteArray();
+                            md5.TransformFinalBlock(lineData, 0, lineData.Length);
+                            hashBytes = md5.Hash;
                             progress?.Invoke(1, 1, true);
                             break;
                         }
 
                     case LensCorrectionHeader.CorrectionType.Suface:
                         {
-                            var lineData = GetLineData();
+                            var lineData = GetLineData().ToByteArray();
                             for (int i = 0; i < Lines; i++)
                             {
-                                var faceData = GetFaceData(i);
-                                md5.TransformBlock(faceData.ToByteArray(), 0, faceData.Length, hashBytes, 0); //添加一个校正块
+                                var faceData = GetFaceData(i).ToByteArray();
+                                md5.TransformBlock(faceData, 0, faceData.Length, hashBytes, 0); //添加一个校正块
                                 progress?.Invoke(i + 1, Lines + 1, false);
                             }
 
-                            hashBytes = md5.TransformFinalBlock(lineData.ToByteArray(), 0, lineData.Length);
+                            md5.TransformFinalBlock(lineData, 0, lineData.Length);
+                            hashBytes = md5.Hash;
                             progress?.Invoke(Lines + 1, Lines + 1, true);
                             break;
                         }

@@ -105,10 +105,14 @@ namespace Hyperspectral.Tools
             float[] whiteData = null;
             float[] blackData = null;
             // 获取原始数据
-            if (white.Header.Type == CorrectionHeader.CorrectionType.Suface)
+            if (white.Header.Type == CorrectionHeader.CorrectionType.Line)
             {
-                var line = Math.Min(white.Lines, currentLine);
-                whiteData = white.GetLineData(currentLine);
+                whiteData = white.GetLineData(0);
+            }
+            else if (white.Header.Type == CorrectionHeader.CorrectionType.Suface)
+            {
+                var line = Math.Min(white.Lines - 1, currentLine);
+                whiteData = white.GetLineData(line);
             }
 
             if (black != null)
@@ -120,9 +124,9 @@ namespace Hyperspectral.Tools
                 }
                 else if(black.Header.Type == CorrectionHeader.CorrectionType.Suface)
                 {
-                    // The black surface row follows the current image line, capped at the white
-                    // reference's line count.
-                    var line = Math.Min(white.Lines, currentLine);
+                    // The black surface row follows the current image line, capped at the black
+                    // reference's last line.
+                    var line = Math.Min(black.Lines - 1, currentLine);
                     blackData = black.GetLineData(line);
                 }
             }
@@ -380,6 +384,9 @@ namespace Hyperspectral.Tools
           
             //计算光谱差
             float[] diff = Enumerable.Select(Enumerable.Range(0,spectrum.Length), x => spectrum[x]-_spectrum[x]).ToArray();
+            // Identical spectra are 0 apart; their covariance is all zeros and has no pseudo-inverse.
+            if (diff.All(d => d == 0))
+                return 0;
             //计算协方差矩阵
             float[,] vectors = new float[2, spectrum.Length];
             for (int i=0;i< spectrum.Length; i++)
@@ -388,24 +395,22 @@ namespace Hyperspectral.Tools
                 vectors[1, i] = _spectrum[i];
             }
 
-            float[,] cov = CovarianceMatrix2(vectors);
+            // Two spectra give a singular covariance, so its pseudo-inverse is used.
+            float[,] cov = Matrix<float>.Build.DenseOfArray(CovarianceMatrix2(vectors)).PseudoInverse().ToArray();
 
-            float[,] matrixMatrix = new float[cov.GetLength(0), diff.Count()];
+            float[] matrixMatrix = new float[cov.GetLength(0)];
 
             // 矩阵相乘
             for (int i = 0; i < cov.GetLength(0); i++)
             {
-                for (int j = 0; j < diff.Length; j++)
+                for (int k = 0; k < cov.GetLength(1); k++)
                 {
-                    for (int k = 0; k < cov.GetLength(1); k++)
-                    {
-                        matrixMatrix[i, j] += (cov[i, k]) * (diff[j]);
-                    }
+                    matrixMatrix[i] += cov[i, k] * diff[k];
                 }
             }
 
             //计算马氏距离
-            return Enumerable.Sum(Enumerable.Range(0, diff.Length), x => diff[x] * matrixMatrix[x,x]);
+            return (float)Math.Sqrt(Enumerable.Sum(Enumerable.Range(0, diff.Length), x => diff[x] * matrixMatrix[x]));
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.IO.MemoryMappedFiles;
-using System.Security.Cryptography;
 
 namespace Hyperspectral.Tools
 {
@@ -17,11 +16,11 @@ namespace Hyperspectral.Tools
         }
 
         /// <summary>
-        /// 字节的MD5摘要，十六进制文本
+        /// MD5摘要的十六进制文本
         /// </summary>
         public static string ToMd5(this byte[] data)
         {
-            return Convert.ToHexString(MD5.HashData(data));
+            return Convert.ToHexString(data);
         }
 
         /// <summary>
