@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Cameras.Tools;
@@ -427,12 +428,12 @@ namespace Cameras
             text.AppendLine("internal sn = " + InternalSN);
             text.AppendLine("instrument sn = " + InstrumentSN);
             text.AppendLine("sensor sn = " + SensorSN);
-            // Values are written with the current culture (float lists and create time included),
-            // while the arrays are read back with the invariant culture.
+            // The float lists and the create time are written with the invariant culture they are
+            // read back with.
             text.AppendLine(string.Format("sensor type = {0}", (int)SensorType));
             if (Coefficients != null && Coefficients.Length > 0)
             {
-                text.AppendLine("coefficients = " + string.Join(",", Coefficients));
+                text.AppendLine("coefficients = " + string.Join(",", Coefficients.Select(v => v.ToString(CultureInfo.InvariantCulture))));
             }
             text.AppendLine(string.Format("binning = {0}", Binning));
             text.AppendLine(string.Format("bands = {0}", Bands));
@@ -440,22 +441,22 @@ namespace Cameras
             text.AppendLine(string.Format("band number = {0}", BandNumber));
             if (FixedWavelengths != null && FixedWavelengths.Length > 0)
             {
-                text.AppendLine("fixed wavelengths = " + string.Join(",", FixedWavelengths));
+                text.AppendLine("fixed wavelengths = " + string.Join(",", FixedWavelengths.Select(v => v.ToString(CultureInfo.InvariantCulture))));
             }
             text.AppendLine(string.Format("pixel size = {0}", PixelSize));
             if (Wavelengths != null && Wavelengths.Length > 0)
             {
-                text.AppendLine("wavelengths = " + string.Join(",", Wavelengths));
+                text.AppendLine("wavelengths = " + string.Join(",", Wavelengths.Select(v => v.ToString(CultureInfo.InvariantCulture))));
             }
             if (Pixels != null && Pixels.Length > 0)
             {
-                text.AppendLine("pixels = " + string.Join(",", Pixels));
+                text.AppendLine("pixels = " + string.Join(",", Pixels.Select(v => v.ToString(CultureInfo.InvariantCulture))));
             }
             text.AppendLine("software version = " + SoftwareVersion);
             text.AppendLine("hardware version = " + HardwareVersion);
             text.AppendLine(string.Format("prototype = {0}", IsPrototype));
             text.AppendLine(string.Format("neutral = {0}", IsNeutral));
-            text.AppendLine(string.Format("create time = {0}", CreateTime));
+            text.AppendLine(string.Format(CultureInfo.InvariantCulture, "create time = {0}", CreateTime));
             text.AppendLine(string.Format("reverse x = {0}", ReverseX));
             text.AppendLine(string.Format("reverse y = {0}", ReverseY));
             foreach (var field in UnknownFields)

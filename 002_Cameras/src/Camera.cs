@@ -146,7 +146,7 @@ namespace Cameras
             // When param is null nothing is applied, but the camera is still marked open below.
             if (param != null)
             {
-                var list = param.ToList();
+                var list = param.Where(i => i != null).ToList();
 
                 // Band and sample directions are always added when the caller leaves them out,
                 // taking the file's ReverseY/ReverseX flags as the default; a direction the caller

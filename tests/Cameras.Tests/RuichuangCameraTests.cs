@@ -28,12 +28,12 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void ADeviceNameWithoutTheAdapterGivesNull()
+        public void ADeviceWhoseAdapterIsNotFoundIsSkipped()
         {
             DllModule.AdapterAddress = "203.0.113.9";
             try
             {
-                Assert.Null(new RuichuangEnumerate().GetCameras());
+                Assert.Empty(new RuichuangEnumerate().GetCameras());
             }
             finally
             {

@@ -39,6 +39,14 @@ namespace Cameras.Tests
             var frame = CameraJob.Grab(camera, 1)[0];
             Assert.Equal(((int)samples.Value, 48, 48), (frame.Samples, frame.Bands, camera.GetWavelength().Wavelengths.Length));
             camera.CloseCamera();
+
+            // With fixed wavelengths the band zone is the whole sensor at any band binning.
+            inf.FixedWavelengths = new[] { 450f, 600f };
+            camera = new ToupcamCamera(info, inf);
+            camera.OpenCamera();
+            Assert.True(camera.SetBandBinning(EnumBinning.Binning2));
+            Assert.True(camera.SetBandBinning(EnumBinning.Binning1));
+            camera.CloseCamera();
         }
 
         [Fact]
@@ -78,6 +86,11 @@ namespace Cameras.Tests
             grid.GetVerticalBinning(out var vertical, out var binnings);
             Assert.Equal((EnumBinning.Binning2, EnumBinning.Binning4, 3), (horizontal, vertical, binnings.Count));
             grid.SetSizeIndex(0);
+            // The bandwidth is the rate in tenths over (max + min) / (2 bandwidth): 300 / (1510 / 200) = 39.7.
+            Assert.True(grid.SetFrameRate(30f));
+            grid.toupcam.get_Option(ToupcamExtern.eOPTION.OPTION_BANDWIDTH, out var bandwidth);
+            Assert.Equal(39, bandwidth);
+            grid.toupcam.put_Option(ToupcamExtern.eOPTION.OPTION_BANDWIDTH, 100);
             grid.toupcam.Close();
 
             var camera = Open(info, info.SensorModel, info.FpgaVersion);

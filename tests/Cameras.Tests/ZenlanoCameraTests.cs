@@ -4,6 +4,7 @@ using Cameras.Zenlano;
 using Hyperspectral.Tools;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -31,7 +32,11 @@ namespace Cameras.Tests
             var inf = BrireToInf.FromText(text);
             inf.DisplayModel = "HS-Line";
             inf.InstrumentSN = "N-1";
+            // A culture with decimal commas still saves the values apart.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             BrireToInf.Save(file, inf);
+            CultureInfo.CurrentCulture = culture;
 
             var read = BrireToInf.FromFile(file + ".briretoinf");
             Assert.Equal((5030, "HS-Line", "N-1", "5A3C19", EnumSensorType.CamTH), (read.DeviceCode, read.DisplayModel, read.InstrumentSN, read.SensorSN, read.SensorType));
@@ -167,7 +172,7 @@ namespace Cameras.Tests
             camera.CloseCamera();
 
             camera = new ZenlanoCamera(info, inf);
-            camera.OpenCamera(new BandDirection { Value = EnumDirection.Original }, new SampleDirection { Value = EnumDirection.Reverse });
+            camera.OpenCamera(null, new BandDirection { Value = EnumDirection.Original }, new SampleDirection { Value = EnumDirection.Reverse });
             Assert.Equal(EnumDirection.Original, camera.GetBandDirection().Value);
             Assert.Equal(EnumDirection.Reverse, camera.GetSampleDirection().Value);
             camera.SetSampleDirection(EnumDirection.Original);

@@ -16,8 +16,8 @@ namespace Cameras.Ruichuang
         /// <returns></returns>
         public override List<ICameraInfo> GetCameras()
         {
-            // Any exception discards cameras already found and yields null, not a partial or empty
-            // list.
+            // A device whose name or host adapter cannot be read is skipped; any other exception
+            // discards cameras already found and yields null, not a partial or empty list.
             try
             {
                 var list = new List<ICameraInfo>();
@@ -36,15 +36,17 @@ namespace Cameras.Ruichuang
                         string[] strArray = details1.DeviceName.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
 
                         // The device name is split on square brackets with empty pieces dropped,
-                        // and the third piece is taken as the host adapter IP; fewer than three
-                        // pieces throws and the whole call returns null.
+                        // and the third piece is taken as the host adapter IP; a name with fewer
+                        // than three pieces is skipped.
+                        if (strArray.Length < 3) continue;
                         string sysIp = strArray[2];           
                         INS_GigeDeviceInfo GigeInfo = details1.DeviceInfo.ToGigeDeviceInfo();
 
                         var sysips = new IPHandler().GetSysIPInfo(NetworkInterfaceType.Ethernet);
-                        // Only Ethernet adapters are searched; if none holds sysIp, sysip is null
-                        // and building GigEInfo throws, so the method returns null.
+                        // Only Ethernet adapters are searched; if none holds sysIp, the device is
+                        // skipped.
                         var sysip = sysips.Find(x => x.IPAddress.Exists(n => n == sysIp));
+                        if (sysip == null) continue;
 
                         list.Add(new RuichuangCameraInfo
                         {

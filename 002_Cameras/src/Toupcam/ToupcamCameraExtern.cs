@@ -1002,12 +1002,12 @@ namespace Cameras.Toupcam
                 toupcam.get_Option(ToupcamExtern.eOPTION.OPTION_MAX_PRECISE_FRAMERATE, out int OPTION_MAX_PRECISE_FRAMERATE);
                 toupcam.get_Option(ToupcamExtern.eOPTION.OPTION_MIN_PRECISE_FRAMERATE, out int OPTION_MIN_PRECISE_FRAMERATE);
                 // Averages the driver's max and min precise frame rate and divides by the current
-                // bandwidth. If the bandwidth reads 0, or the quotient is 0, the division throws
-                // or gives infinity.
-                int AVG = (OPTION_MAX_PRECISE_FRAMERATE + OPTION_MIN_PRECISE_FRAMERATE) / (2 * BANDWIDTH);
+                // bandwidth, in floating point. A bandwidth read as 0 gives an infinite AVG, so the
+                // bandwidth written is the lowest, 1.
+                float AVG = (OPTION_MAX_PRECISE_FRAMERATE + OPTION_MIN_PRECISE_FRAMERATE) / (2f * BANDWIDTH);
                 // The requested rate is in frames per second while the driver values are in
                 // tenths, hence the factor of 10. The bandwidth is then clamped to 1 to 100.
-                // Example: max 300, min 10, bandwidth 100 gives AVG 1; frameRate 5 gives 50.
+                // Example: max 300, min 10, bandwidth 100 gives AVG 1.55; frameRate 5 gives 32.
                 float value = frameRate * 10 / AVG;
                 value = Math.Max(Math.Min(value, 100), 1);
                 // The bandwidth must be written before the frame rate so the frame rate applies
@@ -1120,11 +1120,12 @@ namespace Cameras.Toupcam
 
         public bool SetROI(uint hb, uint vb, uint x, uint y, uint w, uint h, uint hSensor)
         {
-            // With fixed wavelengths configured, the full sensor height is always used, whatever
-            // height was requested.
+            // With fixed wavelengths configured, the full sensor height is always used from row 0,
+            // whatever was requested; the scaled branches below multiply it back by vb.
             if (inf?.FixedCount > 0)
             {
-                h = hSensor;
+                y = 0;
+                h = cameraInfo.SensorModel == "I3CMOS02300KMA" ? hSensor : hSensor / vb;
             }
             if (cameraInfo.SensorModel == "I3CMOS02300KMA")
             {

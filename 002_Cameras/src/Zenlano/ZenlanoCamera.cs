@@ -43,44 +43,54 @@ namespace Cameras.Zenlano
             {
                 throw new Exception(ResultErrorMessage(EnumResultErrorCode.初始化相机失败));
             }
-            Console.WriteLine("OpenDevice");
-            if (!camera.OpenDevice(cameraInfo.DeviceIndex))
+            // A failed step closes the device and the driver again before the exception goes on.
+            try
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
+                Console.WriteLine("OpenDevice");
+                if (!camera.OpenDevice(cameraInfo.DeviceIndex))
+                {
+                    throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
+                }
+                Console.WriteLine("SetBinningMode");
+                if (!camera.SetBinningMode(ZenlanoCam_BinningMode.binningSum))
+                {
+                    throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
+                }
+                Console.WriteLine("SetTriggerEnable");
+                if (!camera.SetTriggerEnable(false))
+                {
+                    throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
+                }
+                Console.WriteLine("SetSampleBinning");
+                if (!camera.SetSampleBinning(EnumBinning.Binning1))
+                {
+                    throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
+                }
+                Console.WriteLine("SetBandBinning");
+                if (!camera.SetBandBinning(EnumBinning.Binning1))
+                {
+                    throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
+                }
+                //先获取高度最大值
+                //再把ROI设置为最大值
+                Console.WriteLine("GetHeightMax");
+                camera.GetHeightMax(out int x, out int y, out int inc, out int defvalue);
+                Console.WriteLine($"SetRoi e y{x} height{y}");
+                if (!camera.SetRoi(0, true, x, y))
+                {
+                    throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
+                }
+                Console.WriteLine("OpenCamera  Ok ");
+                // The base call comes last, so IsOpen only turns true after every setup step has
+                // succeeded.
+                base.OpenCamera(param);
             }
-            Console.WriteLine("SetBinningMode");
-            if (!camera.SetBinningMode(ZenlanoCam_BinningMode.binningSum))
+            catch
             {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
+                camera.CloseDevice();
+                camera.UnInit();
+                throw;
             }
-            Console.WriteLine("SetTriggerEnable");
-            if (!camera.SetTriggerEnable(false))
-            {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
-            }
-            Console.WriteLine("SetSampleBinning");
-            if (!camera.SetSampleBinning(EnumBinning.Binning1))
-            {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
-            }
-            Console.WriteLine("SetBandBinning");
-            if (!camera.SetBandBinning(EnumBinning.Binning1))
-            {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
-            }
-            //先获取高度最大值
-            //再把ROI设置为最大值
-            Console.WriteLine("GetHeightMax");
-            camera.GetHeightMax(out int x, out int y, out int inc, out int defvalue);
-            Console.WriteLine($"SetRoi e y{x} height{y}");
-            if (!camera.SetRoi(0, true, x, y))
-            {
-                throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
-            }
-            Console.WriteLine("OpenCamera  Ok ");
-            // The base call comes last, so IsOpen only turns true after every setup step has
-            // succeeded.
-            base.OpenCamera(param);
         }
         public override void CloseCamera()
         {
@@ -462,7 +472,7 @@ namespace Cameras.Zenlano
                     list.Add(new ROIEntity { Offset = temp.Offset.Value, Size = temp.Size.Value });
                     var start = list.Min(i => i.Offset);
                     var end = list.Max(i => i.Offset + i.Size);
-                    end = end + end % band.Size.Inc;
+                    end += (band.Size.Inc - end % band.Size.Inc) % band.Size.Inc;
                     end = Math.Min(Math.Max(band.Size.Min, end), band.Size.Max);
                     start = start - start % band.Offset.Inc;
                     start = Math.Min(Math.Max(band.Offset.Min, start), band.Offset.Max);

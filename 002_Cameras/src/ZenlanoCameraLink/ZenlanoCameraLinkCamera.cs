@@ -524,7 +524,7 @@ namespace Cameras.ZenlanoCameraLink
             var result = ZenlanoCameraCmdExtern.SetInTriggerEnable(triggerMode == EnumTriggerMode.Off);
             if (SyncParamChanged)
             {
-                ParamChanged?.Invoke(new EnumParamType[1]);
+                ParamChanged?.Invoke(new[] { EnumParamType.TriggerMode });
             }
 
             return result;

@@ -23,6 +23,7 @@ namespace Cameras.ZenlanoCameraLink
             ZenlanoCom_Device[] devs = ZenlanoCameraCmdExtern.EnumCOMS();
             if (0 == devs.Length)
             {
+                ZenlanoCameraCmdExtern.UnInit();
                 return infos;
             }
 

@@ -49,22 +49,28 @@ namespace Cameras.Zenlano.Expands
 
         public ZenlanoCam_Device[] EnumDevices()
         {
-            // A fixed 131072-byte unmanaged buffer gets the enumerated device records and is
-            // passed straight to Ptr2Device.
+            // A fixed 131072-byte unmanaged buffer gets the enumerated device records, which
+            // Ptr2Device copies out before the buffer is freed.
             IntPtr ptr=System.Runtime.InteropServices.Marshal.AllocHGlobal(131072);
-
-            return ZenlanoCamSdk.Ptr2Device(ptr, (uint)ZenlanoCamSdk.ZenlanoCam_EnumDrivers(ptr));
+            try
+            {
+                return ZenlanoCamSdk.Ptr2Device(ptr, (uint)ZenlanoCamSdk.ZenlanoCam_EnumDrivers(ptr));
+            }
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
+            }
         }
 
         public bool OpenDevice(int index)
         {
             try
             {
-                ZenlanoCamSdk.ZenlanoCam_OpenDriver(index);
-                // The open call's result is ignored and this pause gives the driver time to
-                // settle, so true only means no exception was thrown.
+                // The open call counts a driver result of 0 as success, and this pause gives the
+                // driver time to settle.
+                var opened = ZenlanoCamSdk.ZenlanoCam_OpenDriver(index) == 0;
                 Thread.Sleep(200);
-                return true;
+                return opened;
             }
             catch (Exception ex)
             {
@@ -232,9 +238,8 @@ namespace Cameras.Zenlano.Expands
                 returnValule = returnValule && ZenlanoCamSdk.ZenlanoCam_SendFps( FPSmax);
             }
 
-            // The result of the frame-rate step is discarded; only the exposure send result is
-            // returned.
-            return ZenlanoCamSdk.ZenlanoCam_SendExposure( exposureTime);
+            // A failed frame-rate step fails the call before the exposure is sent.
+            return returnValule && ZenlanoCamSdk.ZenlanoCam_SendExposure( exposureTime);
         }
         public bool GetExposureTimeRange(out float max,out float min)
         {

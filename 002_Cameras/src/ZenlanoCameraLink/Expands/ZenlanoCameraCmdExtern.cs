@@ -22,8 +22,14 @@ namespace Cameras.ZenlanoCameraLink.Expands
             // Buffer the SDK fills with device descriptions, 128 KiB; its size bounds how many
             // devices can be listed.
             IntPtr ptr = Marshal.AllocHGlobal(128*1024); //分配内存，它存放相机的相关信息
-
-            return ZenlanoComSdk.Ptr2Device(ptr, (uint)ZenlanoComSdk.ZenlanoCom_EnumCOM(ptr));
+            try
+            {
+                return ZenlanoComSdk.Ptr2Device(ptr, (uint)ZenlanoComSdk.ZenlanoCom_EnumCOM(ptr));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(ptr);
+            }
         }
 
         /// <summary>
