@@ -154,9 +154,9 @@ namespace Singlechips
             if (Encoding.Default.GetBytes(text).Length > length)
             {
                 // This binary search finds the longest prefix whose encoded size does not exceed
-                // length. Low and high are clamped to the character count so Substring stays in
-                // range.
-                int low = length / 2, high = length;
+                // length, starting from the empty prefix. Low and high are clamped to the
+                // character count so Substring stays in range.
+                int low = 0, high = length;
                 low = low > text.Length ? text.Length : low;
                 high = high > text.Length ? text.Length : high;
                 while (low < high - 1)

@@ -42,7 +42,10 @@ namespace Singlechips
             {
                 if (value)
                 {
-                    receiveDatas.Clear();
+                    lock (olock)
+                    {
+                        receiveDatas.Clear();
+                    }
                     this.LastSendTime = DateTime.Now;
                 }
                 this._waitReply = value;
@@ -60,8 +63,8 @@ namespace Singlechips
 
         /// <summary>
         /// SerialPort.Open can block on some drivers, so it runs on a worker task raced against the
-        /// timeout. Cancelling the token does not interrupt an Open already running; it only
-        /// prevents the task from starting.
+        /// timeout. Cancelling the token does not interrupt an Open already running; it prevents
+        /// the task from starting, or closes the port once that Open returns.
         /// </summary>
         internal async Task<bool> Open(string portName, int baudRate, int timeout = 1000)
         {
@@ -78,6 +81,11 @@ namespace Singlechips
                         WriteTimeout = 500
                     };
                     serialPort.Open();
+                    if (cts.IsCancellationRequested)
+                    {
+                        serialPort.Close();
+                        return false;
+                    }
                     // The handler is attached after Open succeeds, so a failed open never leaves a
                     // dangling handler.
                     serialPort.DataReceived += SerialPort_DataReceived;

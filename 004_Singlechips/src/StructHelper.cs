@@ -21,10 +21,15 @@ namespace Singlechips
             int size = Marshal.SizeOf(obj);
             byte[] bytes = new byte[size];
             IntPtr structPtr = Marshal.AllocHGlobal(size);
-            Marshal.StructureToPtr(obj, structPtr, false);
-            Marshal.Copy(structPtr, bytes, 0, size);
-            // The unmanaged buffer is freed only when StructureToPtr and Copy return normally.
-            Marshal.FreeHGlobal(structPtr);
+            try
+            {
+                Marshal.StructureToPtr(obj, structPtr, false);
+                Marshal.Copy(structPtr, bytes, 0, size);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(structPtr);
+            }
             return bytes;
         }
 

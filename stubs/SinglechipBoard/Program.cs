@@ -167,7 +167,7 @@ namespace SinglechipBoard
                     }
                     else if (f[3] == 0x00)
                     {
-                        Store(0x02, f[4], f, 5);
+                        Upload(0x02, f, 5);
                     }
                     else
                     {
@@ -182,14 +182,9 @@ namespace SinglechipBoard
                     {
                         Page(f[1], f[4], r, 7);
                     }
-                    else if (f[4] == 0xff)
-                    {
-                        records[f[1]] = uploads.TryGetValue(f[1], out var upload) ? upload : new byte[0];
-                        uploads.Remove(f[1]);
-                    }
                     else
                     {
-                        uploads[f[1]] = Put(uploads.TryGetValue(f[1], out var upload) ? upload : new byte[0], f[4], f, 7);
+                        Upload(f[1], f, 7);
                     }
                     return true;
                 case 0x05:
@@ -436,6 +431,23 @@ namespace SinglechipBoard
         private static void Store(int key, int page, byte[] frame, int offset)
         {
             records[key] = Put(Record(key), page, frame, offset);
+        }
+
+        /// <summary>
+        /// An upload's pages (index in byte 4) are kept until its closing frame (index 0xff) stores them.
+        /// </summary>
+        private static void Upload(int key, byte[] frame, int offset)
+        {
+            uploads.TryGetValue(key, out var upload);
+            if (frame[4] == 0xff)
+            {
+                records[key] = upload ?? new byte[0];
+                uploads.Remove(key);
+            }
+            else
+            {
+                uploads[key] = Put(upload ?? new byte[0], frame[4], frame, offset);
+            }
         }
 
         private static byte[] Put(byte[] record, int page, byte[] frame, int offset)

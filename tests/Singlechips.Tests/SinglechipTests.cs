@@ -250,6 +250,7 @@ namespace Singlechips.Tests
                 coefficient.A = 10f;
                 coefficient.B = 2f;
                 coefficient.Raw[29] = 3f;
+                // The board stores the coefficient once its closing frame (index 255) arrives.
                 Assert.True(await chip.SendLaserCoefficient(coefficient));
                 Assert.Equal(coefficient.ToBytes(), (await chip.ReadLaserCoefficient()).Value.ToBytes());
                 Assert.True(await chip.SendLaserAutofocus());

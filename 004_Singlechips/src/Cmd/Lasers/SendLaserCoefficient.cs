@@ -43,18 +43,16 @@ namespace Singlechips.Cmd.Lasers
             var result = new List<byte[]>();
             var bytes = _lensLenght.ToBytes();
             // The struct bytes are split into 50-byte chunks, each sent in its own frame at offset
-            // 5, up to byte 54.
+            // 5, up to byte 54. The loop runs to Count inclusive, so a closing frame with no
+            // payload and index 255 follows the data.
             CmdHelper.SubPackage(50, bytes, out var subs);
-            for (int x = 0; x < subs.Count; x++)
+            for (int x = 0; x <= subs.Count; x++)
             {
                 var buf = new byte[SendLength];
                 buf[0] = 0x12;
                 buf[1] = 0x02;
                 buf[2] = 0x01;
-                // x never equals subs.Count inside the loop, so the 255 branch is not taken and
-                // each frame carries its index.
                 buf[4] = (byte)(x == subs.Count ? 255 : x);
-                // This is always true within the loop, so every frame copies its chunk.
                 if (x < subs.Count)
                     subs[x].CopyTo(buf, 5);
                 buf[SendLength - 2] = 0xff;

@@ -20,9 +20,8 @@ namespace Singlechips.Cmd.Lens
 
         internal override bool Check(List<byte> buf)
         {
-            // The check covers only bytes 0 to 2, so every focus reply with command 0x04 passes,
-            // including the max, min and reset replies.
-            return buf[0] == 0x12 && buf[1] == 0x00 && buf[2] == 0x04;
+            // Bytes 3 and 4 equal to 0 mark an empty-motor reply among the focus replies.
+            return buf[0] == 0x12 && buf[1] == 0x00 && buf[2] == 0x04 && buf[3] == 0x00 && buf[4] == 0x00;
         }
 
         internal override bool Handle(List<byte> buf)

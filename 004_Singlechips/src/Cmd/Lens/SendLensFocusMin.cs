@@ -21,8 +21,8 @@ namespace Singlechips.Cmd.Lens
 
         internal override bool Check(List<byte> buf)
         {
-            // Byte 4 is not checked, so replies to max, increase and reduction also pass here.
-            return buf[0] == 0x12 && buf[1] == 0x00 && buf[2] == 0x04 && buf[3] == 0x02;
+            // Subcommand byte 4 equal to 0 marks a min reply.
+            return buf[0] == 0x12 && buf[1] == 0x00 && buf[2] == 0x04 && buf[3] == 0x02 && buf[4] == 0x00;
         }
 
         internal override bool Handle(List<byte> buf)
