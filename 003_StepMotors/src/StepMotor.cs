@@ -40,10 +40,10 @@ namespace StepMotors
 		private int SingleTurnStep => (int) (360.0f / _stepAngle);
 		private int SingleTurnPulses => SingleTurnStep * _subdivision;
 		/// <summary>
-		/// Example: 200 steps, subdivision 8, pitch 5 mm gives 1600 / 5 = 320 pulses per mm,
-		/// truncated to an int.
+		/// Example: 200 steps, subdivision 8, pitch 5 mm gives 1600 / 5 = 320 pulses per mm; a
+		/// 3 mm pitch gives 533.33.
 		/// </summary>
-		private int OneMillimeterPulses => (int) (SingleTurnPulses / _screwsPitch);
+		private float OneMillimeterPulses => SingleTurnPulses / _screwsPitch;
 
 		private int MaxSpeed {
 			get {
@@ -307,8 +307,12 @@ namespace StepMotors
 					_connected = true;
 					return _connected;
 				} catch (Exception e) {
-					// Errors are printed and reported as false instead of being thrown.
+					// Errors are printed and reported as false instead of being thrown; a port this
+					// call opened is closed again so a later Open can take it.
 					Console.WriteLine(e);
+					if (!_connected) {
+						_serialPort.Close();
+					}
 					return false;
 				}
 			});
@@ -339,8 +343,9 @@ namespace StepMotors
 		/// </summary>
 		public  Task Rest() {
 			return Task.Run(async () => {
-				// The flag is checked here but never set true in this class.
+				// One sequence runs at a time; a call while one runs returns at once.
 				if (_executing) return;
+				_executing = true;
 				try {
 					//复位间隔之前可能有急停操作导致状态没有复位，所以先复位
 					await Stop();
@@ -384,6 +389,7 @@ namespace StepMotors
 		public  Task MoveAbs(float position, Action start = null, Action end = null, Action stop = null) {
 			return Task.Run(async () => {
 				if (_executing) return;
+				_executing = true;
 				try {
 					var pulses = Millimeter2Pulses(position);
 
@@ -421,6 +427,7 @@ namespace StepMotors
 		public  Task MoveRel(float position) {
 				return Task.Run(async () => {
 					if (_executing) return;
+					_executing = true;
 					try {
 						var pulses = Millimeter2Pulses(position);
 
@@ -455,6 +462,7 @@ namespace StepMotors
 		public  Task MoveAlways() {
 			return Task.Run(() => {
 				if (_executing) return;
+				_executing = true;
 				try {
 					//设置运行方式
 					_stream.SendCmd(new SetRunModeCmd(_slaveAddress, EnumRunMode.SpeedMode));

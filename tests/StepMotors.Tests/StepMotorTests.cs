@@ -12,8 +12,11 @@ namespace StepMotors.Tests {
 
 		[Fact]
 		public async Task S1_OpensReadsAndWritesSettings() {
+			using (var nothing = new SerialPair(null))
 			using (var pair = new SerialPair(Controller, "3")) {
 				var motor = new StepMotor(3, 5f);
+				// No controller answers there; the failed open gives that port back.
+				Assert.False(await motor.Open(nothing.Port));
 				Assert.True(await motor.Open(pair.Port));
 				Assert.True(motor.IsConnected);
 				Assert.Equal(8, motor.Subdivision);
@@ -39,9 +42,6 @@ namespace StepMotors.Tests {
 				await motor.Close();
 				Assert.False(motor.IsConnected);
 			}
-			using (var nothing = new SerialPair(null)) {
-				Assert.False(await new StepMotor(1, 5f).Open(nothing.Port));
-			}
 		}
 
 		[Fact]
@@ -57,6 +57,13 @@ namespace StepMotors.Tests {
 				Assert.Equal(840 + 472, motor.Position);
 				await motor.Rest();
 				Assert.Equal(0, motor.Position);
+				// A move asked for while another runs is not made.
+				var first = motor.MoveAbs(1f);
+				await Task.Delay(100);
+				await motor.MoveRel(5f);
+				await first;
+				Assert.Equal(800, motor.Position);
+				await motor.MoveAbs(0f);
 
 				int starts = 0, ends = 0, stops = 0;
 				await motor.MoveAbs(2.4f, () => Interlocked.Increment(ref starts), () => Interlocked.Increment(ref ends), () => Interlocked.Increment(ref stops));
