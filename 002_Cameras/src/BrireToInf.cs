@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using Cameras.Tools;
@@ -433,7 +432,7 @@ namespace Cameras
             text.AppendLine(string.Format("sensor type = {0}", (int)SensorType));
             if (Coefficients != null && Coefficients.Length > 0)
             {
-                text.AppendLine("coefficients = " + string.Join(",", Coefficients.Select(v => v.ToString(CultureInfo.InvariantCulture))));
+                text.AppendLine("coefficients = " + Coefficients.JoinInvariant());
             }
             text.AppendLine(string.Format("binning = {0}", Binning));
             text.AppendLine(string.Format("bands = {0}", Bands));
@@ -441,16 +440,16 @@ namespace Cameras
             text.AppendLine(string.Format("band number = {0}", BandNumber));
             if (FixedWavelengths != null && FixedWavelengths.Length > 0)
             {
-                text.AppendLine("fixed wavelengths = " + string.Join(",", FixedWavelengths.Select(v => v.ToString(CultureInfo.InvariantCulture))));
+                text.AppendLine("fixed wavelengths = " + FixedWavelengths.JoinInvariant());
             }
             text.AppendLine(string.Format("pixel size = {0}", PixelSize));
             if (Wavelengths != null && Wavelengths.Length > 0)
             {
-                text.AppendLine("wavelengths = " + string.Join(",", Wavelengths.Select(v => v.ToString(CultureInfo.InvariantCulture))));
+                text.AppendLine("wavelengths = " + Wavelengths.JoinInvariant());
             }
             if (Pixels != null && Pixels.Length > 0)
             {
-                text.AppendLine("pixels = " + string.Join(",", Pixels.Select(v => v.ToString(CultureInfo.InvariantCulture))));
+                text.AppendLine("pixels = " + Pixels.JoinInvariant());
             }
             text.AppendLine("software version = " + SoftwareVersion);
             text.AppendLine("hardware version = " + HardwareVersion);

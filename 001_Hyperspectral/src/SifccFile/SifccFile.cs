@@ -192,7 +192,7 @@ namespace Hyperspectral.SifccFile
                     builder.AppendLine($"coefficient.isstandard = {coefficient.IsStandard}");
                     if (coefficient.Values != null && coefficient.Values.Count > 0)
                     {
-                        var values = string.Join(",", coefficient.Values.ConvertAll(v => v.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+                        var values = coefficient.Values.JoinInvariant();
                         builder.AppendLine("coefficient.values = " + values);
                     }
                 }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO.MemoryMappedFiles;
+using System.Linq;
 
 namespace Hyperspectral.Tools
 {
@@ -13,6 +16,14 @@ namespace Hyperspectral.Tools
             var bytes = new byte[data.Length * 4];
             Buffer.BlockCopy(data, 0, bytes, 0, bytes.Length);
             return bytes;
+        }
+
+        /// <summary>
+        /// 逗号分隔的浮点数文本，与区域设置无关
+        /// </summary>
+        public static string JoinInvariant(this IEnumerable<float> values)
+        {
+            return string.Join(",", values.Select(v => v.ToString(CultureInfo.InvariantCulture)));
         }
 
         /// <summary>
