@@ -795,14 +795,13 @@ namespace Hyperspectral.Tools
             {
                 float wav = appointWavelength[h];
 
-                // Despite their names, right holds the lower key and left the upper one.
-                float right = wavelengths.First();
-                float left = wavelengths.Last();
+                float lower = wavelengths.First();
+                float upper = wavelengths.Last();
                 // A wavelength outside the key range uses the nearest end key for both points.
-                if (wav < right)
-                    left = right;
-                else if (wav > left)
-                    right = left;
+                if (wav < lower)
+                    upper = lower;
+                else if (wav > upper)
+                    lower = upper;
                 else
                 {
                     for (int i = 0; i < wavelengths.Length - 1; i++)
@@ -814,8 +813,8 @@ namespace Hyperspectral.Tools
                         // uses the pair where that key is the upper end.
                         if (wav >= l && wav <= r)
                         {
-                            right = l;
-                            left = r;
+                            lower = l;
+                            upper = r;
 
                             break;
                         }
@@ -824,7 +823,7 @@ namespace Hyperspectral.Tools
 
                 // A degree-1 fit through two points is linear interpolation. For example, 500 →
                 // 0.2 and 510 → 0.4 give 0.3 at 505.
-                var coefficients = PolynomialFitter.Fit(new double[] { right,left }, new double[] { waveLength[right], waveLength[left] }, 1);
+                var coefficients = PolynomialFitter.Fit(new double[] { lower,upper }, new double[] { waveLength[lower], waveLength[upper] }, 1);
                 
                 result[h] = (float)PolynomialFitter.Predict(coefficients, wav);
             }
