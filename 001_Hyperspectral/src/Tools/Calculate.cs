@@ -132,13 +132,13 @@ namespace Hyperspectral.Tools
             }
 
             // 按波段计算线性方程
-            for (int line = 0; line < white.Samples; line++)
+            for (int sample = 0; sample < white.Samples; sample++)
             {
                 for (int band = 0; band < white.Bands; band++)
                 {
                     // BIL index: each band's samples are contiguous. For example, with 640
                     // samples, band 2 and sample 5 give 2 * 640 + 5 = 1285.
-                    int index = band * white.Samples + line;
+                    int index = band * white.Samples + sample;
                     linearK[index] = LinearKValue(whiteData[index], whiteCoefficient[band], blackData == null ? 0f : blackData[index], blackCoefficient == null ? 0f : blackCoefficient[band]);
                     // Without a black reference, b stays 0 and k = whiteCoefficient / white, so
                     // the calibration is origin * k.
@@ -191,11 +191,11 @@ namespace Hyperspectral.Tools
                 // Twenty evenly spaced lines are sampled. For example, 500 lines give a step of 25
                 // and rows 0, 25, ..., 475. With fewer than 20 lines the step is 0, so line 0 is
                 // read twenty times.
-                var line = white.Lines / 20;
+                var step = white.Lines / 20;
                 var s = new float[20][];
                 for (int l = 0; l < 20; l++)
                 {
-                    s[l] = white.GetLineData(l * line);
+                    s[l] = white.GetLineData(l * step);
                 }
                 whiteData = Numbers.ToAverage(s);
             }
@@ -208,22 +208,22 @@ namespace Hyperspectral.Tools
                 }
                 else if(black.Header.Type == CorrectionHeader.CorrectionType.Suface)
                 {
-                    var line = black.Lines / 20;
+                    var step = black.Lines / 20;
                     var s = new float[20][];
                     for (int l = 0; l < 20; l++)
                     {
-                        s[l] = black.GetLineData(l * line);
+                        s[l] = black.GetLineData(l * step);
                     }
                     blackData = Numbers.ToAverage(s);
                 }
             }
 
             // 按波段计算线性方程
-            for (int line = 0; line < white.Samples; line++)
+            for (int sample = 0; sample < white.Samples; sample++)
             {
                 for (int band = 0; band < white.Bands; band++)
                 {
-                    int index = band * white.Samples + line;
+                    int index = band * white.Samples + sample;
                     linearK[index] = LinearKValue(whiteData[index], whiteCoefficient[band], blackData == null ? 0f : blackData[index], blackCoefficient == null ? 0f : blackCoefficient[band]);
                     linearB[index] = black == null ? 0f : LinearBValue(linearK[index], whiteData[index], whiteCoefficient[band]);
                 }
