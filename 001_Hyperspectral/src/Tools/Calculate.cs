@@ -93,7 +93,6 @@ namespace Hyperspectral.Tools
                 throw new InvalidArgumentsException("Inconsistent white calibration type.");
             if (white.Header.SaveType != EnumInterleave.bil)
                 throw new DataTypeExpection("The SaveType must be bil.");
-            var tool = new LineBIL();
 
             // There is one k and one b per band and sample, in the BIL layout of a single line.
             float[] linearK = new float[white.Bands * white.Samples];
@@ -172,7 +171,6 @@ namespace Hyperspectral.Tools
                 throw new InvalidArgumentsException("Inconsistent white calibration type.");
             if (white.Header.SaveType != EnumInterleave.bil)
                 throw new DataTypeExpection("The SaveType must be bil.");
-            var tool = new LineBIL();
 
             float[] linearK = new float[white.Bands * white.Samples];
             float[] linearB = new float[white.Bands * white.Samples];
