@@ -601,51 +601,49 @@ namespace Hyperspectral.Tools
             if (size  % 2 == 0)
                 throw new InvalidArgumentsException("必须是单数");
 
-            byte[] kernal = new byte[size*size];
+            byte[] kernel = new byte[size*size];
             for(var h = 0; h < size; h++)
             {
                 for(var w = 0; w < size; w++)
                 {
-                    kernal[h * size + w] = 1;
+                    kernel[h * size + w] = 1;
                 }
             }
 
-            int kernalHeight = size;
-            int kernaoWidth = size;
+            int kernelHeight = size;
+            int kernelWidth = size;
 
-            int imageh = imageHeight;
-            int imagew = imageWidth;
-            byte[] result = new byte[imageh * imagew];
+            byte[] result = new byte[imageHeight * imageWidth];
             // This is the window radius. For example, size 5 gives 2 pixels on each side.
-            int yr = (kernalHeight - 1) / 2;
-            int xr = (kernaoWidth - 1) / 2;
+            int yr = (kernelHeight - 1) / 2;
+            int xr = (kernelWidth - 1) / 2;
 
             // Each iteration writes only its own result cell and reads only data, so the parallel
             // writes never overlap.
             Parallel.For(0, result.Length, i =>
             {
-                int w = i % imagew;
-                int h = (i - w) / imagew;
+                int w = i % imageWidth;
+                int h = (i - w) / imageWidth;
 
                 byte same = 1;
-                for (int j = 0; j < kernalHeight; j++)
+                for (int j = 0; j < kernelHeight; j++)
                 {
                     int y = h - yr + j;
-                    if (y < 0 || y >= imageh)
+                    if (y < 0 || y >= imageHeight)
                         continue;
 
-                    for (int k = 0; k < kernaoWidth; k++)
+                    for (int k = 0; k < kernelWidth; k++)
                     {
                         int x = w - xr + k;
                         // Neighbours outside the image are skipped rather than treated as
                         // background, so border pixels are judged only on in-image pixels.
-                        if (x < 0 || x >= imagew)
+                        if (x < 0 || x >= imageWidth)
                             continue;
 
                         // A pixel stays 1 only if every in-window neighbour is exactly 1. Any
                         // other value, such as 255, counts as background, and the output is always
                         // 0 or 1.
-                        if (data[y * imagew + x] != kernal[j * kernaoWidth + k])
+                        if (data[y * imageWidth + x] != kernel[j * kernelWidth + k])
                         {
                             same = 0;
                             break;
@@ -658,7 +656,7 @@ namespace Hyperspectral.Tools
                     }
                 }
 
-                result[h * imagew + w] = same;
+                result[h * imageWidth + w] = same;
             });
 
             return result;
@@ -669,50 +667,48 @@ namespace Hyperspectral.Tools
             if (size % 2 == 0)
                 throw new InvalidArgumentsException("必须是单数");
 
-            byte[] kernal = new byte[size * size];
+            byte[] kernel = new byte[size * size];
             for (var h = 0; h < size; h++)
             {
                 for (var w = 0; w < size; w++)
                 {
-                    kernal[h * size + w] = 1;
+                    kernel[h * size + w] = 1;
                 }
             }
 
-            int kernalHeight = size;
-            int kernaoWidth = size;
+            int kernelHeight = size;
+            int kernelWidth = size;
 
-            if(kernalHeight % 2 == 0 || kernaoWidth % 2 == 0)
+            if(kernelHeight % 2 == 0 || kernelWidth % 2 == 0)
             {
                 throw new InvalidArgumentsException("kernal宽高必须是单数");
             }
 
-            int imageh = imageHeight;
-            int imagew = imageWidth;
-            byte[] result = new byte[imageh * imagew];
-            int yr = (kernalHeight - 1) / 2;
-            int xr = (kernaoWidth - 1) / 2;
+            byte[] result = new byte[imageHeight * imageWidth];
+            int yr = (kernelHeight - 1) / 2;
+            int xr = (kernelWidth - 1) / 2;
 
             Parallel.For(0, result.Length, i =>
             {
-                int w = i % imagew;
-                int h = (i - w) / imagew;
+                int w = i % imageWidth;
+                int h = (i - w) / imageWidth;
 
                 byte same = 0;
-                for (int j = 0; j < kernalHeight; j++)
+                for (int j = 0; j < kernelHeight; j++)
                 {
                     int y = h - yr + j;
-                    if (y < 0 || y >= imageh)
+                    if (y < 0 || y >= imageHeight)
                         continue;
 
-                    for (int k = 0; k < kernaoWidth; k++)
+                    for (int k = 0; k < kernelWidth; k++)
                     {
                         int x = w - xr + k;
-                        if (x < 0 || x >= imagew)
+                        if (x < 0 || x >= imageWidth)
                             continue;
 
                         // The output is 1 if any in-window neighbour is exactly 1. Other nonzero
                         // values do not count.
-                        if (data[y * imagew + x] == kernal[j * kernaoWidth + k])
+                        if (data[y * imageWidth + x] == kernel[j * kernelWidth + k])
                         {
                             same = 1;
                             break;
@@ -725,7 +721,7 @@ namespace Hyperspectral.Tools
                     }
                 }
 
-                result[h * imagew + w] = same;
+                result[h * imageWidth + w] = same;
             });
 
             return result;
