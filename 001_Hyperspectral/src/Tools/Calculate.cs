@@ -396,28 +396,28 @@ namespace Hyperspectral.Tools
             // Two spectra give a singular covariance, so its pseudo-inverse is used.
             float[,] cov = Matrix<float>.Build.DenseOfArray(CovarianceMatrix2(vectors)).PseudoInverse().ToArray();
 
-            float[] matrixMatrix = new float[cov.GetLength(0)];
+            float[] product = new float[cov.GetLength(0)];
 
             // 矩阵相乘
             for (int i = 0; i < cov.GetLength(0); i++)
             {
                 for (int k = 0; k < cov.GetLength(1); k++)
                 {
-                    matrixMatrix[i] += cov[i, k] * diff[k];
+                    product[i] += cov[i, k] * diff[k];
                 }
             }
 
             //计算马氏距离
-            return (float)Math.Sqrt(Enumerable.Sum(Enumerable.Range(0, diff.Length), x => diff[x] * matrixMatrix[x]));
+            return (float)Math.Sqrt(Enumerable.Sum(Enumerable.Range(0, diff.Length), x => diff[x] * product[x]));
         }
 
         /// <summary>
         /// The pseudo-inverse lets a singular covariance, such as one estimated from fewer samples
         /// than bands, still give a distance: sqrt(diff^T * S^+ * diff). Identical spectra give 0.
         /// </summary>
-        public static float MahalanobisDistance(float[] spectrum,float[] _spectrum,Matrix<float> covearianceMatrix)
+        public static float MahalanobisDistance(float[] spectrum,float[] _spectrum,Matrix<float> covarianceMatrix)
         {
-            if (spectrum.Length != _spectrum.Length || spectrum.Length != covearianceMatrix.RowCount || covearianceMatrix.RowCount != covearianceMatrix.ColumnCount)
+            if (spectrum.Length != _spectrum.Length || spectrum.Length != covarianceMatrix.RowCount || covarianceMatrix.RowCount != covarianceMatrix.ColumnCount)
             {
                 throw new ArgumentException();
             }
@@ -425,12 +425,12 @@ namespace Hyperspectral.Tools
             var spectral = Vector<float>.Build.DenseOfArray(spectrum);
             var spectral_ = Vector<float>.Build.DenseOfArray(_spectrum);
 
-            var invertCoun = covearianceMatrix.PseudoInverse();
+            var inverseCovariance = covarianceMatrix.PseudoInverse();
 
             var diff = spectral - spectral_;
-            var result = diff.ToRowMatrix() * invertCoun * diff.ToColumnMatrix();
+            var result = diff.ToRowMatrix() * inverseCovariance * diff.ToColumnMatrix();
 
-            return (float)Math.Sqrt((double)result[0, 0]);
+            return (float)Math.Sqrt(result[0, 0]);
 
         }
 
