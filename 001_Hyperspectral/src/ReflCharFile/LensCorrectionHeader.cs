@@ -71,8 +71,8 @@ namespace Hyperspectral.ReflCharFile
                 var descBandsBinning = protocolHeader.GetFunctionDeclaration(4);
                 BandsBinning = BitConverter.ToInt32(descBandsBinning.Value, 0);
 
-                var descBandsSpe = protocolHeader.GetFunctionDeclaration(5);
-                Bands = BitConverter.ToInt32(descBandsSpe.Value, 0);
+                var descBands = protocolHeader.GetFunctionDeclaration(5);
+                Bands = BitConverter.ToInt32(descBands.Value, 0);
 
                 var descSensorSn = protocolHeader.GetFunctionDeclaration(6);
                 SensorSn = Encoding.UTF8.GetString(descSensorSn.Value);

@@ -8,9 +8,9 @@ namespace Hyperspectral.SifccFile
 {
     class SampleWavelengths
     {
-        public SampleWavelengths(double samlpe, float[] waveLengths)
+        public SampleWavelengths(double sample, float[] waveLengths)
         {
-            Sample = samlpe;
+            Sample = sample;
             WaveLengths = waveLengths;
         }
 
