@@ -28,7 +28,7 @@ namespace Hyperspectral.Tests
         }
 
         [Fact]
-        public void H1_Indices()
+        public void SpectralIndices()
         {
             var ph = new SoilPHIndex();
             Assert.Equal(7.896f, ph.Calculate(0.2f, 0.3f), 4);
@@ -50,7 +50,7 @@ namespace Hyperspectral.Tests
         }
 
         [Fact]
-        public void H2_LineLensCorrectionFile()
+        public void LineLensCorrectionFile()
         {
             var file = TempFile(LensCorrectionData.FILE_EXTENSION);
             var header = new LensCorrectionHeader { Lines = 1, Samples = 4, Bands = 3, SensorSn = "CAM-1", LensModel = "L25", Aperture = 2.8f, FocalLength = 25f, Description = "bench", CaliberStart = 400f, CaliberEnd = 1000f };
@@ -81,7 +81,7 @@ namespace Hyperspectral.Tests
         }
 
         [Fact]
-        public void H2_SufaceLensCorrectionFile()
+        public void SurfaceLensCorrectionFile()
         {
             var file = TempFile(LensCorrectionData.FILE_EXTENSION);
             var header = new LensCorrectionHeader { Lines = 2, Samples = 2, Bands = 2, SensorSn = "CAM-2", Type = LensCorrectionHeader.CorrectionType.Suface };
@@ -122,7 +122,7 @@ namespace Hyperspectral.Tests
         }
 
         [Fact]
-        public void H3_CoefficientFile()
+        public void CoefficientFile()
         {
             var file = TempFile("");
             var sifcc = new BrireToSifcc { DisplayModel = "HS-1", DeviceCode = 82, InternalSN = "I-1", InstrumentSN = "N-2", SensorSN = "S-3" };
@@ -151,7 +151,7 @@ namespace Hyperspectral.Tests
         }
 
         [Fact]
-        public void H4_ReflectanceCalibration()
+        public void ReflectanceCalibration()
         {
             Assert.Equal(0.495f, Calculate.ReflexCalibration(600f, 100f, 1100f, 0.99f), 5);
             Assert.Equal(0f, Calculate.ReflexCalibration(50f, 100f, 1100f, 0.99f));
@@ -212,7 +212,7 @@ namespace Hyperspectral.Tests
         }
 
         [Fact]
-        public void H5_SpectralMatching()
+        public void SpectralMatching()
         {
             Assert.Equal(0.70711f, Calculate.CosineSimularity(new[] { 1f, 0f }, new[] { 1f, 1f }), 5);
             Assert.Equal(5f, Calculate.EuclideanDistance(new[] { 0f, 0f }, new[] { 3f, 4f }));
@@ -237,7 +237,7 @@ namespace Hyperspectral.Tests
         }
 
         [Fact]
-        public void H6_ErodeAndDilate()
+        public void ErodeAndDilate()
         {
             // A 3 x 3 block in a 5 x 5 image erodes to its centre, and the centre dilates back.
             var block = new byte[25];
@@ -256,7 +256,7 @@ namespace Hyperspectral.Tests
         }
 
         [Fact]
-        public void H7_SignalByWavelengthAndLinearEquation()
+        public void SignalByWavelengthAndLinearEquation()
         {
             var spectrum = new Dictionary<float, float> { { 510f, 0.4f }, { 500f, 0.2f }, { 520f, 0.1f } };
             var signal = Calculate.GetSignalByAppointWavelength(spectrum, new[] { 505f, 515f, 490f, 530f, 510f });
