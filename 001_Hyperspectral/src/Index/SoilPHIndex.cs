@@ -33,22 +33,22 @@ namespace Hyperspectral.Index
 
     public class SoilOrganicMatterIndex : Index
     {
-        public float Calculate(float interval, float[] wavelengths)
+        public float Calculate(float interval, float[] reflectances)
         {
-            var count = wavelengths.Length / 4;
+            var count = reflectances.Length / 4;
             if (count <= 0) return 0;
             float x = 0;
             for (int i = 0; i < count; i++)
             {
-                x += CalculateX(interval, wavelengths.Skip(i * 4).Take(4).ToArray());
+                x += CalculateX(interval, reflectances.Skip(i * 4).Take(4).ToArray());
             }
             return (float)(-20.6 * x + 30.8);
         }
 
-        private float CalculateX(float interval, float[] wavelengths)
+        private float CalculateX(float interval, float[] reflectances)
         {
-            if (wavelengths.Length != 4) return 0;
-            return ((-11 * wavelengths[0]) + (18 * wavelengths[1]) - (9 * wavelengths[2]) + (2 * wavelengths[3])) / (6 * interval);
+            if (reflectances.Length != 4) return 0;
+            return ((-11 * reflectances[0]) + (18 * reflectances[1]) - (9 * reflectances[2]) + (2 * reflectances[3])) / (6 * interval);
         }
 
         public override List<IndexParam> GetIndexParams()
