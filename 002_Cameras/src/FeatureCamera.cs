@@ -125,7 +125,7 @@ namespace Cameras
                 var grabData = new GrabData { Samples = width, Bands = height, Milliseconds = GrabTime, PixelFormat = pixelFormat, Values = data };
                 if (FixedWaveIndexs?.Length > 0)
                 {
-                    GrabDataHandler.SKIPBank(grabData, FixedWaveIndexs);
+                    GrabDataHandler.KeepBands(grabData, FixedWaveIndexs);
                 }
                 GrabedData?.Invoke(grabData);
             }

@@ -225,7 +225,7 @@ namespace Cameras.Tests
             Assert.Equal(new[] { 1f, 2f }, WavelengthHandler.WaveLengthROI(new[] { 1f, 2f }, zones.Skip(2).ToList()));
 
             var frame = new GrabData { Samples = 2, Bands = 3, Values = new byte[] { 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3 } };
-            GrabDataHandler.SKIPBank(frame, new[] { 2, 0 });
+            GrabDataHandler.KeepBands(frame, new[] { 2, 0 });
             Assert.Equal(2, frame.Bands);
             Assert.Equal(new byte[] { 3, 3, 3, 3, 1, 1, 1, 1 }, frame.Values);
         }

@@ -10,7 +10,7 @@ namespace Cameras.Tools
         /// <summary>
         /// Keeps only the given band rows of a frame, in the given order, and sets Bands.
         /// </summary>
-        public static void SKIPBank(GrabData grabData, int[] indexes)
+        public static void KeepBands(GrabData grabData, int[] indexes)
         {
             var row = grabData.Values.Length / grabData.Bands;
             var values = new byte[indexes.Length * row];

@@ -106,7 +106,7 @@ namespace Cameras.Toupcam
             };
             if (FixedWaveIndexs?.Length > 0)
             {
-                GrabDataHandler.SKIPBank(grabData, FixedWaveIndexs);
+                GrabDataHandler.KeepBands(grabData, FixedWaveIndexs);
             }
             GrabedData?.Invoke(grabData);
         }

@@ -177,7 +177,7 @@ namespace Cameras.Zenlano
                     // frame is raised.
                     if (FixedWaveIndexs?.Length > 0)
                     {
-                        GrabDataHandler.SKIPBank(grabData, FixedWaveIndexs);
+                        GrabDataHandler.KeepBands(grabData, FixedWaveIndexs);
                     }
                     GrabedData?.Invoke(grabData);
                 }
