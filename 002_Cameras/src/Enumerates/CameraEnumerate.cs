@@ -14,24 +14,24 @@ namespace Cameras.Enumerates
 		{
 			// A null array throws here. A configuration listed more than once contributes its type
 			// only once.
-			var _cameras1 = infs.Select(i => i.SensorType).Distinct().ToList() ?? new List<EnumSensorType>();
+			var _sensorTypes = infs.Select(i => i.SensorType).Distinct().ToList() ?? new List<EnumSensorType>();
 
-			var _cameras2 = new List<ICameraInfo>();
+			var _cameraInfos = new List<ICameraInfo>();
 
 			// An empty configuration, or one that lists None, means every sensor type is searched.
 			// None itself has no case below, so it adds no cameras.
-			if ((_cameras1.Count == 0) || _cameras1.Contains(EnumSensorType.None))
+			if ((_sensorTypes.Count == 0) || _sensorTypes.Contains(EnumSensorType.None))
 			{
 				foreach (var value in Enum.GetValues(typeof(EnumSensorType)))
 				{
-					if (!_cameras1.Contains((EnumSensorType)value))
-						_cameras1.Add((EnumSensorType)value);
+					if (!_sensorTypes.Contains((EnumSensorType)value))
+						_sensorTypes.Add((EnumSensorType)value);
 				}
 			}
 
 			// Sorting by enum value fixes the order of the returned list, whatever order the
 			// configurations came in.
-			foreach (var _sensorType in _cameras1.OrderBy(i => i))
+			foreach (var _sensorType in _sensorTypes.OrderBy(i => i))
 			{
 				switch (_sensorType)
 				{
@@ -41,7 +41,7 @@ namespace Cameras.Enumerates
 							// A vendor driver that is missing or throws gives no cameras for that
 							// vendor, and the other vendors are still searched.
 							var _enumerate = new Cameras.Basler.BaslerEnumerate();
-							_cameras2.AddRange(_enumerate.GetCameras());
+							_cameraInfos.AddRange(_enumerate.GetCameras());
 						}
 						catch
 						{
@@ -52,7 +52,7 @@ namespace Cameras.Enumerates
 						try
 						{
 							var _enumerate = new Cameras.Hikrobot.HikrobotEnumerate();
-							_cameras2.AddRange(_enumerate.GetCameras());
+							_cameraInfos.AddRange(_enumerate.GetCameras());
 						}
 						catch
 						{
@@ -63,7 +63,7 @@ namespace Cameras.Enumerates
 						try
 						{
 							var _enumerate = new Cameras.Toupcam.ToupcamEnumerate();
-							_cameras2.AddRange(_enumerate.GetCameras());
+							_cameraInfos.AddRange(_enumerate.GetCameras());
 						}
 						catch
 						{
@@ -74,7 +74,7 @@ namespace Cameras.Enumerates
 						try
 						{
 							var _enumerate = new Cameras.ToupcamCameraLink.ToupcamCameraLinkEnumerate();
-							_cameras2.AddRange(_enumerate.GetCameras());
+							_cameraInfos.AddRange(_enumerate.GetCameras());
 						}
 						catch
 						{
@@ -85,7 +85,7 @@ namespace Cameras.Enumerates
 						try
 						{
 							var _enumerate = new Cameras.Hamamatsu.HamamatsuEnumerate();
-							_cameras2.AddRange(_enumerate.GetCameras());
+							_cameraInfos.AddRange(_enumerate.GetCameras());
 						}
 						catch
 						{
@@ -96,7 +96,7 @@ namespace Cameras.Enumerates
 						try
 						{
 							var _enumerate = new Cameras.MindVision.MindVisionEnumerate();
-							_cameras2.AddRange(_enumerate.GetCameras());
+							_cameraInfos.AddRange(_enumerate.GetCameras());
 						}
 						catch
 						{
@@ -107,7 +107,7 @@ namespace Cameras.Enumerates
 						try
 						{
 							var _enumerate = new Cameras.Zenlano.ZenlanoEnumerate();
-							_cameras2.AddRange(_enumerate.GetCameras());
+							_cameraInfos.AddRange(_enumerate.GetCameras());
 						}
 						catch
 						{
@@ -118,7 +118,7 @@ namespace Cameras.Enumerates
 						try
 						{
 							var _enumerate = new Cameras.ZenlanoCameraLink.ZenlanoCameraLinkEnumerate();
-							_cameras2.AddRange(_enumerate.GetCameras());
+							_cameraInfos.AddRange(_enumerate.GetCameras());
 						}
 						catch
 						{
@@ -129,7 +129,7 @@ namespace Cameras.Enumerates
 						try
 						{
 							var _enumerate = new Cameras.Ruichuang.RuichuangEnumerate();
-							_cameras2.AddRange(_enumerate.GetCameras());
+							_cameraInfos.AddRange(_enumerate.GetCameras());
 						}
 						catch
 						{
@@ -140,7 +140,7 @@ namespace Cameras.Enumerates
 						try
 						{
 							var _enumerate = new Cameras.ThermoGroup.ThermoGroupEnumerate();
-							_cameras2.AddRange(_enumerate.GetCameras());
+							_cameraInfos.AddRange(_enumerate.GetCameras());
 						}
 						catch
 						{
@@ -149,57 +149,57 @@ namespace Cameras.Enumerates
 				}
 			}
 
-			var _multiHead = new List<Camera>();
+			var _cameras = new List<Camera>();
 
-			foreach (var _cameraInfo in _cameras2)
+			foreach (var _cameraInfo in _cameraInfos)
 			{
 				// Cameras whose serial number matches no configuration are dropped. If two
 				// configurations share a serial number, only the first one is used.
-				var _dcfInf = infs.FirstOrDefault(i => i.SensorSN == _cameraInfo.SensorSN);
-				if (_dcfInf != null)
+				var _inf = infs.FirstOrDefault(i => i.SensorSN == _cameraInfo.SensorSN);
+				if (_inf != null)
 				{
 					// The camera class is chosen by the type the driver reported, not by the
 					// configured type.
 					switch (_cameraInfo.SensorType)
 					{
 						case EnumSensorType.CamB:
-							_multiHead.Add(new Cameras.Basler.BaslerCamera(_cameraInfo, _dcfInf));
+							_cameras.Add(new Cameras.Basler.BaslerCamera(_cameraInfo, _inf));
 							continue;
 
 						case EnumSensorType.CamH:
-							_multiHead.Add(new Cameras.Hikrobot.HikrobotCamera(_cameraInfo, _dcfInf));
+							_cameras.Add(new Cameras.Hikrobot.HikrobotCamera(_cameraInfo, _inf));
 							continue;
 
 						case EnumSensorType.CamT:
-							_multiHead.Add(new Cameras.Toupcam.ToupcamCamera(_cameraInfo, _dcfInf));
+							_cameras.Add(new Cameras.Toupcam.ToupcamCamera(_cameraInfo, _inf));
 							continue;
 
 						case EnumSensorType.CamTCL:
-							_multiHead.Add(new Cameras.ToupcamCameraLink.ToupcamCameraLinkCamera(_cameraInfo, _dcfInf));
+							_cameras.Add(new Cameras.ToupcamCameraLink.ToupcamCameraLinkCamera(_cameraInfo, _inf));
 							continue;
 
 						case EnumSensorType.CamHam:
-							_multiHead.Add(new Cameras.Hamamatsu.HamamatsuCamera(_cameraInfo, _dcfInf));
+							_cameras.Add(new Cameras.Hamamatsu.HamamatsuCamera(_cameraInfo, _inf));
 							continue;
 
 						case EnumSensorType.CamMV:
-							_multiHead.Add(new Cameras.MindVision.MindVisionCamera(_cameraInfo, _dcfInf));
+							_cameras.Add(new Cameras.MindVision.MindVisionCamera(_cameraInfo, _inf));
 							continue;
 
 						case EnumSensorType.CamTH:
-							_multiHead.Add(new Cameras.Zenlano.ZenlanoCamera(_cameraInfo, _dcfInf));
+							_cameras.Add(new Cameras.Zenlano.ZenlanoCamera(_cameraInfo, _inf));
 							continue;
 
 						case EnumSensorType.CamTHCL:
-							_multiHead.Add(new Cameras.ZenlanoCameraLink.ZenlanoCameraLinkCamera(_cameraInfo, _dcfInf));
+							_cameras.Add(new Cameras.ZenlanoCameraLink.ZenlanoCameraLinkCamera(_cameraInfo, _inf));
 							continue;
 
 						case EnumSensorType.CamR:
-							_multiHead.Add(new Cameras.Ruichuang.RuichuangCamera(_cameraInfo, _dcfInf));
+							_cameras.Add(new Cameras.Ruichuang.RuichuangCamera(_cameraInfo, _inf));
 							continue;
 
 						case EnumSensorType.CamTG:
-							_multiHead.Add(new Cameras.ThermoGroup.ThermoGroupCamera(_cameraInfo, _dcfInf));
+							_cameras.Add(new Cameras.ThermoGroup.ThermoGroupCamera(_cameraInfo, _inf));
 							continue;
 
 						// A reported type with no camera class here is skipped.
@@ -209,7 +209,7 @@ namespace Cameras.Enumerates
 				}
 			}
 
-			return _multiHead;
+			return _cameras;
 		}
 	}
 }
