@@ -74,9 +74,9 @@ namespace Cameras.Zenlano
                 //先获取高度最大值
                 //再把ROI设置为最大值
                 Console.WriteLine("GetHeightMax");
-                camera.GetHeightMax(out int x, out int y, out int inc, out int defvalue);
-                Console.WriteLine($"SetRoi e y{x} height{y}");
-                if (!camera.SetRoi(0, true, x, y))
+                camera.GetHeightMax(out int top, out int height, out int min, out int inc);
+                Console.WriteLine($"SetRoi e y{top} height{height}");
+                if (!camera.SetRoi(0, true, top, height))
                 {
                     throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
                 }
@@ -441,7 +441,7 @@ namespace Cameras.Zenlano
                 GetBandROI();
             }
             var band = zones.Find(i => i.Index == zone.Index) ?? throw new ArgumentException("Zone index error");
-            camera.GetHeightMax(out int x, out int max, out int inc, out int value);
+            camera.GetHeightMax(out int x, out int max, out int min, out int inc);
             // Offset is first limited so offset + size stays within the height. For example, with
             // a height of 224 and a size of 100, an offset of 150 becomes 124.
             zone.Offset.Value = Math.Min(zone.Offset.Value, max - zone.Size.Value);
@@ -533,7 +533,7 @@ namespace Cameras.Zenlano
             bool ret = camera.SetTriggerEnable(triggerMode == EnumTriggerMode.Off ? false : true);
             if (ret && SyncParamChanged)
             {
-                ParamChanged?.Invoke(new EnumParamType[1]);
+                ParamChanged?.Invoke(new[] { EnumParamType.TriggerMode });
             }
             return ret;
         }
