@@ -4,7 +4,7 @@ namespace Cameras.Zenlano.Entitys
 {
     /// <summary>
     /// Identity of one detected camera. DeviceIndex is the index passed to OpenDevice, and
-    /// ConnectionMethod comes from GetUSB3.
+    /// ConnectionMethod comes from the device's driver type.
     /// </summary>
     public class ZenlanoCameraInfo : ICameraInfo
     {

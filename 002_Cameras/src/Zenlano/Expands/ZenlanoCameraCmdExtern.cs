@@ -102,7 +102,7 @@ namespace Cameras.Zenlano.Expands
         }
 
         // 获取USB连接方式
-        public EnumConnectionMethod GetUSB3()
+        public EnumConnectionMethod GetConnectionMethod()
         {
             // Only the first comma-separated part of the hex text is matched, and any unknown code
             // falls back to USB2.
@@ -143,12 +143,12 @@ namespace Cameras.Zenlano.Expands
         /// <summary>
         /// Minimum 4 and step 2 are fixed here; only the maximum width is read from the camera.
         /// </summary>
-        public bool GetWidthMax(out int x, out int widthMax,out int widthMin, out int heightInc)
+        public bool GetWidthMax(out int x, out int widthMax,out int widthMin, out int widthInc)
         {
             x = 0;
             widthMin = 4;
             widthMax =ZenlanoCamSdk.ZenlanoCam_ReturnMaxWidth();
-            heightInc =2;
+            widthInc =2;
             return true;
         }
         public bool GetHeightMax(out int y, out int heightMax, out int heightMin, out int heightInc)
@@ -558,11 +558,11 @@ namespace Cameras.Zenlano.Expands
 
         public bool GetBandBinning(out EnumBinning binning)
         {
-            uint binning_x = 0;
-            bool returnValue = ZenlanoCamSdk.ZenlanoCam_ReturnBinningVSizeInf(ref binning_x);
+            uint binning_y = 0;
+            bool returnValue = ZenlanoCamSdk.ZenlanoCam_ReturnBinningVSizeInf(ref binning_y);
             // Reading binning also refreshes the cached factor used for ROI scaling. Unknown
             // values fall back to 1 even when the read fails.
-            switch (binning_x)
+            switch (binning_y)
             {
                 case 1:
                     {
@@ -616,9 +616,9 @@ namespace Cameras.Zenlano.Expands
         }
         public bool GetSampleBinning(out EnumBinning binning)
         {
-            uint binning_y = 0;
-            bool returnValue = ZenlanoCamSdk.ZenlanoCam_ReturnBinningHSizeInf(ref binning_y);
-            switch (binning_y)
+            uint binning_x = 0;
+            bool returnValue = ZenlanoCamSdk.ZenlanoCam_ReturnBinningHSizeInf(ref binning_x);
+            switch (binning_x)
             {
                 case 1:
                     {
