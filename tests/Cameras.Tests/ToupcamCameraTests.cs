@@ -15,7 +15,7 @@ namespace Cameras.Tests
         private static ToupcamCameraExtern Open(ToupcamCameraInfo info, string model, string fpga)
         {
             var camera = new ToupcamCameraExtern(new ToupcamCameraInfo { Id = info.Id, SensorModel = model, FpgaVersion = fpga, CameraFlag = info.CameraFlag }, null);
-            Assert.True(camera.OpenmCamera());
+            Assert.True(camera.OpenCamera());
             return camera;
         }
 

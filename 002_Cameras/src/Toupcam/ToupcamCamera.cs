@@ -32,7 +32,7 @@ namespace Cameras.Toupcam
             {
                 return;
             }
-            if (!camera.OpenmCamera())
+            if (!camera.OpenCamera())
             {
                 throw new Exception(ResultErrorMessage(EnumResultErrorCode.开启相机失败));
             }

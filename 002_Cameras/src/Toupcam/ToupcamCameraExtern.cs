@@ -32,7 +32,7 @@ namespace Cameras.Toupcam
             this.toupcam = toupcam;
         }
 
-        public bool OpenmCamera()
+        public bool OpenCamera()
         {
             toupcam = ToupcamExtern.Open(cameraInfo.Id);
             return toupcam != null;
@@ -1262,9 +1262,9 @@ namespace Cameras.Toupcam
             }
             else if ((cameraInfo.CameraFlag & FLAG_CG_HIGH) == FLAG_CG_HIGH)
             {
-                var re = toupcam.get_Option(ToupcamExtern.eOPTION.OPTION_CG, out var TAGetMainGainHCG);
+                var re = toupcam.get_Option(ToupcamExtern.eOPTION.OPTION_CG, out var CG);
 
-                gain = TAGetMainGainHCG;
+                gain = CG;
 
                 return re;
             }
@@ -1353,10 +1353,10 @@ namespace Cameras.Toupcam
         {
             // The fixed table always has 300 entries, stored in tenths of a nanometre. A
             // FixedCount above 300 overflows the array.
-            ushort[] figflWaved = new ushort[300];
+            ushort[] fixedWavelengths = new ushort[300];
             for (int i = 0; i < inf.FixedCount; i++)
             {
-                figflWaved[i] = (ushort)(inf.FixedWavelengths[i] * 10);
+                fixedWavelengths[i] = (ushort)(inf.FixedWavelengths[i] * 10);
             }
             // Bit 0 marks a prototype and bit 1 a neutral unit; GetBrireToInf decodes the same
             // bits.
@@ -1384,7 +1384,7 @@ namespace Cameras.Toupcam
                 SensorType = (byte)inf.SensorType,/**< sensor type. */
                 SensorSN = inf.SensorSN.String2Bytes(60, "utf-8"),/**< sensor serial number. */
                 FixedCount = (ushort)inf.FixedCount,/**< fixed wavelength count*/
-                FixedWavelengths = figflWaved,/**< fixed wavelength*/
+                FixedWavelengths = fixedWavelengths,/**< fixed wavelength*/
                 CreateTime = CmdHelper.ConvertDateTimeInt(inf.CreateTime),/**< create time*/
                 Reserve = new byte[40]/**< reserved*/
             };
@@ -1411,12 +1411,12 @@ namespace Cameras.Toupcam
                 // method returns true with inf left null.
                 if (oinf.Flag == 0xBB)
                 {
-                    float[] fixedFigflWave = new float[oinf.FixedCount];
+                    float[] fixedWavelengths = new float[oinf.FixedCount];
                     for (int i = 0; i < oinf.FixedCount; i++)
                     {
                         // Converts tenths back to nanometres; only the first FixedCount entries
                         // are read.
-                        fixedFigflWave[i] = (float)(oinf.FixedWavelengths[i] / 10f);
+                        fixedWavelengths[i] = oinf.FixedWavelengths[i] / 10f;
                     }
                     inf = new BrireToInf
                     {
@@ -1431,7 +1431,7 @@ namespace Cameras.Toupcam
                         Bands = oinf.Bands,
                         BandStart = oinf.BandStart,
                         BandNumber = oinf.BandNumber,
-                        FixedWavelengths = fixedFigflWave,
+                        FixedWavelengths = fixedWavelengths,
                         PixelSize = oinf.PixelSize,
                         SoftwareVersion = oinf.SoftwareVersion.Bytes2String(),
                         HardwareVersion = oinf.HardwareVersion.Bytes2String(),

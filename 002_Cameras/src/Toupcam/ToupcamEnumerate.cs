@@ -12,9 +12,8 @@ namespace Cameras.Toupcam
             var cameras = new List<ICameraInfo>();
             try
             {
-                foreach(var item in ToupcamExtern.EnumV2())
+                foreach(var camera in ToupcamExtern.EnumV2())
                 {
-                    var camera = item;
                     var hcam = ToupcamExtern.Open(camera.id);
                     try
                     {
