@@ -345,10 +345,8 @@ namespace Cameras.ZenlanoCameraLink
 
         public override BandROI GetBandROI()
         {
-            int x, y, w, h, l, r;
-            // The native call yields left, top, width, height in that order, so x takes the width
-            // and h the height here.
-            if (!ZenlanoCameraCmdExtern.GetRoi(out l,out y, out x, out h))
+            int width, top, min, height, left, inc;
+            if (!ZenlanoCameraCmdExtern.GetRoi(out left,out top, out width, out height))
             {
                 throw new Exception("GetBandROI fail");
             }
@@ -357,19 +355,18 @@ namespace Cameras.ZenlanoCameraLink
             // applied in SetBandROI.
             if (inf?.GetBandNumber(1)>0)
             {
-                y = y - inf.GetBandStart(1);
+                top = top - inf.GetBandStart(1);
             }
 
 
-            // Height moves in steps of 4 with a minimum of 4, while the offset moves in steps of
-            // 1.
-            w = 4;
-            r = 1;
+            // Height has a minimum of 4; height and offset move in steps of 1.
+            min = 4;
+            inc = 1;
 
 
             return new BandROI(new List<BandZone>()
             {
-                new BandZone(0,MaxHeight != h, new Parms.Integer((int)(MaxHeight - h),0,r,y), new Parms.Integer((int)MaxHeight,w, r, h))
+                new BandZone(0,MaxHeight != height, new Parms.Integer((int)(MaxHeight - height),0,inc,top), new Parms.Integer((int)MaxHeight,min, inc, height))
             });
         }
 
@@ -382,15 +379,15 @@ namespace Cameras.ZenlanoCameraLink
 
         public override TriggerMode GetTriggerMode()
         {
-            bool b = false;
-            if (!ZenlanoCameraCmdExtern.GetInTriggerEnable(ref b))
+            bool enable = false;
+            if (!ZenlanoCameraCmdExtern.GetInTriggerEnable(ref enable))
             {
                 throw new Exception("GetTriggerMode fail");
             }
 
             // An enabled internal trigger is reported as trigger mode Off; a disabled one as
             // external Line1.
-            var mode = b? EnumTriggerMode.Off: EnumTriggerMode.Line1;
+            var mode = enable? EnumTriggerMode.Off: EnumTriggerMode.Line1;
 
             return new TriggerMode(new List<EnumTriggerMode>() { EnumTriggerMode.Off, EnumTriggerMode.Line1 }, mode);
         }
@@ -480,22 +477,22 @@ namespace Cameras.ZenlanoCameraLink
 
         public override bool SetBandROI(BandZone zone)
         {
-            int x = 0, y = 0, left = 0, top = 0;
-            y = zone.Offset.Value;     //高度位置即数据块顶部位置坐标 
+            int width = 0, top = 0, left = 0, height = 0;
+            top = zone.Offset.Value;     //高度位置即数据块顶部位置坐标 
             // The full maximum width is always kept; only the vertical position and height change.
-            x = MaxWidth;       //宽度即数据行点数
+            width = MaxWidth;       //宽度即数据行点数
 
             left = 0;
-            top = zone.Size.Value;               //数据块高度
+            height = zone.Size.Value;               //数据块高度
 
             if (inf?.GetBandNumber(1) > 0)
             {
                 // Offsets from callers are relative to the configured band start, e.g. offset 8
                 // with band start 128 is sent as row 136.
-                y+=inf.GetBandStart(1);
+                top+=inf.GetBandStart(1);
             }
 
-            var result = ZenlanoCameraCmdExtern.SetRoi(left, y, x, top);
+            var result = ZenlanoCameraCmdExtern.SetRoi(left, top, width, height);
             if (SyncParamChanged)
             {
                 // Changing rows alters the bands delivered, their wavelengths and the reachable
