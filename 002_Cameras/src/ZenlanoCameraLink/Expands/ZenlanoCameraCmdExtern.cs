@@ -43,7 +43,7 @@ namespace Cameras.ZenlanoCameraLink.Expands
             {
                 flag = false;
                 cts.CancelAfter(TimeSpan.FromSeconds(3));
-                var pingMonitorTask = System.Threading.Tasks.Task.Run(() => 
+                var openTask = System.Threading.Tasks.Task.Run(() => 
                 {
                     try
                     {
@@ -58,11 +58,11 @@ namespace Cameras.ZenlanoCameraLink.Expands
 
                 // Delay of -1 waits forever and ends only when the token cancels after 3 seconds,
                 // serving as the timeout branch.
-                var pingDelayTask = System.Threading.Tasks.Task.Delay(-1, cts.Token);
-                var doneTask = System.Threading.Tasks.Task.WhenAny(new[] { pingMonitorTask, pingDelayTask }).GetAwaiter().GetResult();
-                if (doneTask == pingMonitorTask)
+                var timeoutTask = System.Threading.Tasks.Task.Delay(-1, cts.Token);
+                var doneTask = System.Threading.Tasks.Task.WhenAny(new[] { openTask, timeoutTask }).GetAwaiter().GetResult();
+                if (doneTask == openTask)
                 { 
-                    // Pinging is done, ensure the ping result is returned.
+                    // Opening is done, so its result is returned.
                     return flag;
                 }
                 else
