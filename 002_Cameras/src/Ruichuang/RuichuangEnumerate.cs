@@ -29,18 +29,18 @@ namespace Cameras.Ruichuang
                 {
                     // Each entry is read by offset from pDevInfo, stepping by the marshalled size
                     // of INS_DeviceInfo.
-                    INS_DeviceInfo details1 = (INS_DeviceInfo)Marshal.PtrToStructure(devList.pDevInfo + i * Marshal.SizeOf(typeof(INS_DeviceInfo)), typeof(INS_DeviceInfo));
+                    INS_DeviceInfo details = (INS_DeviceInfo)Marshal.PtrToStructure(devList.pDevInfo + i * Marshal.SizeOf(typeof(INS_DeviceInfo)), typeof(INS_DeviceInfo));
                     // Only the NS-615A-GE model is reported; other devices are skipped.
-                    if (details1.ModelName == "NS-615A-GE")
+                    if (details.ModelName == "NS-615A-GE")
                     {
-                        string[] strArray = details1.DeviceName.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] strArray = details.DeviceName.Split(new char[] { '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
 
                         // The device name is split on square brackets with empty pieces dropped,
                         // and the third piece is taken as the host adapter IP; a name with fewer
                         // than three pieces is skipped.
                         if (strArray.Length < 3) continue;
                         string sysIp = strArray[2];           
-                        INS_GigeDeviceInfo GigeInfo = details1.DeviceInfo.ToGigeDeviceInfo();
+                        INS_GigeDeviceInfo gigeInfo = details.DeviceInfo.ToGigeDeviceInfo();
 
                         var sysips = new IPHandler().GetSysIPInfo(NetworkInterfaceType.Ethernet);
                         // Only Ethernet adapters are searched; if none holds sysIp, the device is
@@ -51,11 +51,11 @@ namespace Cameras.Ruichuang
                         list.Add(new RuichuangCameraInfo
                         {
                             ConnectionMethod = EnumConnectionMethod.GigE,
-                            SensorSN = details1.SerialNumber,
+                            SensorSN = details.SerialNumber,
                             SensorType = EnumSensorType.CamR,
-                            SensorName = details1.DeviceName,
+                            SensorName = details.DeviceName,
 
-                            ModelName = details1.ModelName,
+                            ModelName = details.ModelName,
 
                             GigE = new GigEInfo()
                             {
@@ -63,9 +63,9 @@ namespace Cameras.Ruichuang
                                 SysMask = (uint)IPAddress.NetworkToHostOrder(BitConverter.ToInt32(IPAddress.Parse(sysip.IPv4Mask[0]).GetAddressBytes(), 0)),
                                 SysGateway = (uint)IPAddress.NetworkToHostOrder(BitConverter.ToInt32(IPAddress.Parse(sysip.GatewayAddresses[0]).GetAddressBytes(), 0)),
 
-                                Ip = GigeInfo.NetworkConfig.IP,
-                                Mask = GigeInfo.NetworkConfig.SubnetMask,
-                                Gateway = GigeInfo.NetworkConfig.Gateway
+                                Ip = gigeInfo.NetworkConfig.IP,
+                                Mask = gigeInfo.NetworkConfig.SubnetMask,
+                                Gateway = gigeInfo.NetworkConfig.Gateway
                             },
                         });
                     }
