@@ -23,7 +23,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C2_EveryKindOfCameraMatchedToItsFile()
+        public void EveryKindOfCameraMatchedToItsFile()
         {
             var infs = new[]
             {

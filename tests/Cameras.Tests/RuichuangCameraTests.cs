@@ -11,7 +11,7 @@ namespace Cameras.Tests
     public class RuichuangCameraTests
     {
         [Fact]
-        public void C6_RuichuangCameraJob()
+        public void RuichuangCameraWorks()
         {
             // Of the two cameras on the adapter only the NS-615A-GE is listed.
             var info = (RuichuangCameraInfo)new RuichuangEnumerate().GetCameras().Single();

@@ -20,7 +20,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C5_ToupcamCameraJob()
+        public void ToupcamCameraWorks()
         {
             var info = Find();
             // The serial number loses its leading T and P; flag 64 is a USB3 connection.
@@ -50,7 +50,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C5_ParameterFileInTheCameraEeprom()
+        public void ParameterFileInTheCameraEeprom()
         {
             var info = Find();
             var camera = Open(info, info.SensorModel, info.FpgaVersion);

@@ -22,7 +22,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C7_BaslerCameraJob()
+        public void BaslerCameraWorks()
         {
             var info = new BaslerEnumerate().GetCameras().Single();
             Assert.Equal(("24011583", EnumSensorType.CamB, EnumConnectionMethod.USB3), (info.SensorSN, info.SensorType, info.ConnectionMethod));
@@ -39,7 +39,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C8_HikrobotCameraJob()
+        public void HikrobotCameraWorks()
         {
             var info = new HikrobotEnumerate().GetCameras().Single();
             Assert.Equal(("K74201318", EnumSensorType.CamH, EnumConnectionMethod.GigE), (info.SensorSN, info.SensorType, info.ConnectionMethod));
@@ -47,7 +47,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C9_HamamatsuCameraJob()
+        public void HamamatsuCameraWorks()
         {
             // The SDK's "S/N: 000917" is listed as 000917.
             var info = new HamamatsuEnumerate().GetCameras().Single();
@@ -56,7 +56,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C10_MindVisionCameraJob()
+        public void MindVisionCameraWorks()
         {
             var info = new MindVisionEnumerate().GetCameras().Single();
             Assert.Equal(("MV0423105", EnumSensorType.CamMV, EnumConnectionMethod.USB3), (info.SensorSN, info.SensorType, info.ConnectionMethod));
@@ -64,7 +64,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C11_ThermoGroupCameraJob()
+        public void ThermoGroupCameraWorks()
         {
             var info = new ThermoGroupEnumerate().GetCameras().Single();
             Assert.Equal(("TG2203A51", EnumSensorType.CamTG, EnumConnectionMethod.GigE), (info.SensorSN, info.SensorType, info.ConnectionMethod));
@@ -72,7 +72,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C12_ToupcamCameraLinkJob()
+        public void ToupcamCameraLinkWorks()
         {
             // Read through the grabber's base port.
             var info = (ToupcamCameraLinkInfo)new ToupcamCameraLinkEnumerate().GetCameras().Single();

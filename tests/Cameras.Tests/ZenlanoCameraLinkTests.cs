@@ -22,7 +22,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C4_ZenlanoCameraLinkJob()
+        public void ZenlanoCameraLinkWorks()
         {
             var info = Find();
             Assert.Equal(("7C21E4", EnumSensorType.CamTHCL, EnumConnectionMethod.CameraLink), (info.SensorSN, info.SensorType, info.ConnectionMethod));

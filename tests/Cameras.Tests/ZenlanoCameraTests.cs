@@ -24,7 +24,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C1_ParameterFileSavesAndLoads()
+        public void ParameterFileSavesAndLoads()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             var text = string.Join(Environment.NewLine, "device code = 5030", "sensor sn = 5A3C19", "sensor type = 7", "coefficients = 400,5.5,0.01",
@@ -56,7 +56,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C3_ZenlanoCameraJob()
+        public void ZenlanoCameraWorks()
         {
             var info = Find();
             Assert.Equal(("5A3C19", EnumSensorType.CamTH, EnumConnectionMethod.USB3), (info.SensorSN, info.SensorType, info.ConnectionMethod));
@@ -128,7 +128,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void C3_FixedWavelengthDevice()
+        public void FixedWavelengthDevice()
         {
             var info = Find();
             var inf = Inf(info);
@@ -209,7 +209,7 @@ namespace Cameras.Tests
         }
 
         [Fact]
-        public void WavelengthPolynomialFixedSelectionAndSkipBank()
+        public void WavelengthPolynomialFixedSelectionAndKeepBands()
         {
             // 400 + 2 p + 0.01 p² at p = 0, 2, 4, 6 (4 positions over 8 bands).
             Assert.Equal(new[] { 400f, 404.04f, 408.16f, 412.36f }, WavelengthHandler.GetWaveLength(8, new[] { 400f, 2f, 0.01f }, 4));
