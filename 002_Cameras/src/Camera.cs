@@ -410,10 +410,10 @@ namespace Cameras
                                 // Start and length are rounded down to multiples of bands.Inc; for
                                 // example a start of 103 with Inc 4 becomes 100.
                                 var start = Inf.GetBandStart((int)binning.Value) - Inf.GetBandStart((int)binning.Value) % (int)bands.Inc;
-                                var number1 = Inf.GetBandNumber((int)binning.Value) - Inf.GetBandNumber((int)binning.Value) % (int)bands.Inc;
+                                var bandNumber = Inf.GetBandNumber((int)binning.Value) - Inf.GetBandNumber((int)binning.Value) % (int)bands.Inc;
 
-                                wavelengths = wavelengths.Skip((int)start).Take((int)number1).ToArray();
-                                pixels = pixels.Skip((int)start).Take((int)number1).ToArray();
+                                wavelengths = wavelengths.Skip((int)start).Take((int)bandNumber).ToArray();
+                                pixels = pixels.Skip((int)start).Take((int)bandNumber).ToArray();
                             }
 
                             //正常的需要ROI变化
