@@ -412,8 +412,8 @@ namespace Cameras
                                 var start = Inf.GetBandStart((int)binning.Value) - Inf.GetBandStart((int)binning.Value) % (int)bands.Inc;
                                 var bandNumber = Inf.GetBandNumber((int)binning.Value) - Inf.GetBandNumber((int)binning.Value) % (int)bands.Inc;
 
-                                wavelengths = wavelengths.Skip((int)start).Take((int)bandNumber).ToArray();
-                                pixels = pixels.Skip((int)start).Take((int)bandNumber).ToArray();
+                                wavelengths = wavelengths.Skip(start).Take(bandNumber).ToArray();
+                                pixels = pixels.Skip(start).Take(bandNumber).ToArray();
                             }
 
                             //正常的需要ROI变化
