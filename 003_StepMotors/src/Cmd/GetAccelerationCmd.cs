@@ -6,7 +6,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetAccelerationCmd:ReadHoldingRegistersCmd<int>
     {
-			public GetAccelerationCmd(byte slaveAddress) : base(slaveAddress, 95, 2, 9) {
+			public GetAccelerationCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_ACCELERATION, 2, 9) {
 			}
 
 			 public override int Handle(byte[] buf) {

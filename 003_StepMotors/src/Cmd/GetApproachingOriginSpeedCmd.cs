@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetApproachingOriginSpeedCmd:ReadHoldingRegistersCmd<int>
     {
-			public GetApproachingOriginSpeedCmd(byte slaveAddress) : base(slaveAddress, 110, 2, 9) {
+			public GetApproachingOriginSpeedCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_APPROACHING_ORIGIN_SPEED, 2, 9) {
 			}
 
 			 public override int Handle(byte[] buf) {

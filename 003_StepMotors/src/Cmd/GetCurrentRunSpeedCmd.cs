@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetCurrentRunSpeedCmd:ReadInputRegistersCmd<int>
     {
-			public GetCurrentRunSpeedCmd(byte slaveAddress) : base(slaveAddress, 35, 2, 9) {
+			public GetCurrentRunSpeedCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_CURRENT_RUN_SPEED, 2, 9) {
 			}
 
 			 public override int Handle(byte[] buf) {

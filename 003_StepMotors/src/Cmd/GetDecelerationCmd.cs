@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetDecelerationCmd:ReadHoldingRegistersCmd<int>
     {
-			public GetDecelerationCmd(byte slaveAddress) : base(slaveAddress, 97, 2, 9) {
+			public GetDecelerationCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_DECELERATION, 2, 9) {
 			}
 
 			 public override int Handle(byte[] buf) {

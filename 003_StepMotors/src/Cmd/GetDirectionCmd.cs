@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetDirectionCmd:ReadHoldingRegistersCmd<bool>
     {
-			public GetDirectionCmd(byte slaveAddress) : base(slaveAddress, 82, 2, 9) {
+			public GetDirectionCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_MOTOR_DIRECTION, 2, 9) {
 			}
 
 			 public override bool Handle(byte[] buf) {

@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetFindOriginSpeedCmd:ReadHoldingRegistersCmd<int>
     {
-			public GetFindOriginSpeedCmd(byte slaveAddress) : base(slaveAddress, 108, 2, 9) {
+			public GetFindOriginSpeedCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_FIND_ORIGIN_SPEED, 2, 9) {
 			}
 
 			 public override int Handle(byte[] buf) {

@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetMaxSpeedCmd:ReadHoldingRegistersCmd<int>
     {
-			public GetMaxSpeedCmd(byte slaveAddress) : base(slaveAddress, 91, 2, 9) {
+			public GetMaxSpeedCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_MAX_SPEED, 2, 9) {
 			}
 
 			 public override int Handle(byte[] buf) {

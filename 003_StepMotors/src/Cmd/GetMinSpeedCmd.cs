@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetMinSpeedCmd:ReadHoldingRegistersCmd<int>
     {
-			public GetMinSpeedCmd(byte slaveAddress) : base(slaveAddress, 93, 2, 9) {
+			public GetMinSpeedCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_MIN_SPEED, 2, 9) {
 			}
 
 			 public override int Handle(byte[] buf) {

@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetMotorPositionCmd:ReadInputRegistersCmd<int>
     {
-			public GetMotorPositionCmd(byte slaveAddress) : base(slaveAddress, 33, 2, 9) {
+			public GetMotorPositionCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_MOTOR_POSITION, 2, 9) {
 			}
 
 			 public override int Handle(byte[] buf) {

@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetSlaveAddressCmd:ReadInputRegistersCmd<int>
     {
-			public GetSlaveAddressCmd(byte slaveAddress) : base(slaveAddress, 0, 2, 9) {
+			public GetSlaveAddressCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_SLAVE_ADDRESS, 2, 9) {
 			}
 
 			 public override int Handle(byte[] buf) {

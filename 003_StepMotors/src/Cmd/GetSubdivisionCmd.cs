@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetSubdivisionCmd:ReadHoldingRegistersCmd<int>
     {
-			public GetSubdivisionCmd(byte slaveAddress) : base(slaveAddress, 26, 2, 9) {
+			public GetSubdivisionCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_SUBDIVISION, 2, 9) {
 			}
 
 			 public override int Handle(byte[] buf) {

@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class GetTargetSpeedCmd:ReadHoldingRegistersCmd<int>
     {
-			public GetTargetSpeedCmd(byte slaveAddress) : base(slaveAddress, 85, 2, 9) {
+			public GetTargetSpeedCmd(byte slaveAddress) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_TARGET_SPEED, 2, 9) {
 			}
 
 			 public override int Handle(byte[] buf) {

@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class SetAccelerationCmd:WriteMultipleRegistersCmd<string>
     {
-			public SetAccelerationCmd(byte slaveAddress,int value) : base(slaveAddress, 95, 2, 8, value,4) {
+			public SetAccelerationCmd(byte slaveAddress,int value) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_ACCELERATION, 2, 8, value,4) {
 			}
 			public override string Handle(byte[] buf) {
 				return string.Empty;

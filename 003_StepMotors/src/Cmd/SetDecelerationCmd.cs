@@ -5,7 +5,7 @@ namespace StepMotors.Cmd
 	/// </summary>
 	public class SetDecelerationCmd:WriteMultipleRegistersCmd<string>
     {
-			public SetDecelerationCmd(byte slaveAddress,int value) : base(slaveAddress, 97, 2, 8, value,4) {
+			public SetDecelerationCmd(byte slaveAddress,int value) : base(slaveAddress, (short)EnumRegusterAddress.TYPE_DECELERATION, 2, 8, value,4) {
 			}
 			public override string Handle(byte[] buf) {
 				return string.Empty;
