@@ -31,9 +31,7 @@ public void CRC16(byte[] buf) {
 
 
 				for (int i = 0; i < buf.Length - 2; i++) {
-					// A byte is never negative in C#, so this always yields the byte value itself.
-					int num = (int)(buf[i] < 0 ? buf[i] ^ 0xFFFFFF00 : buf[i]);
-					crc ^= num;
+					crc ^= buf[i];
 					for (int j = 0; j < 8; j++) {
 						if ((crc & 0x0001) == 1) {
 							crc >>= 1;
