@@ -300,7 +300,7 @@ namespace StepMotors
 					_serialPort.Open();
 					// Enables the motor and resets its position before the slave address is
 					// checked.
-					_stream.SendCmd(new SetMotorRunningStateCmd(_slaveAddress, (short) 1 << 2 | 1 << 1));
+					_stream.SendCmd(new SetMotorRunningStateCmd(_slaveAddress, 1 << 2 | 1 << 1));
 					_stream.SendCmd(new GetSlaveAddressCmd(_slaveAddress));
 					// Pushes the subdivision given in the constructor to the device.
 					Subdivision = _subdivision;
@@ -409,7 +409,7 @@ namespace StepMotors
 					_stream.SendCmd(new SetMotorRunningStateCmd(_slaveAddress, 1 << 4 | 1 << 3 | 1 << 2 | 1 << 1 | 1 << 0));
 
 					if (start != null || end != null || stop != null) {
-						await WaitMotorStopWith2TargetSpeed(RunSpeed, pulses, start, end, stop);
+						await WaitMotorStopWithTargetSpeed(RunSpeed, pulses, start, end, stop);
 					}else {
 						await WaitMotorStop();
 					}
@@ -500,7 +500,7 @@ namespace StepMotors
 		}
 
 		public float Pulses2Millimeter(int pulses) {
-			return pulses / (float) OneMillimeterPulses;
+			return pulses / OneMillimeterPulses;
 		}
 
 		public int Millimeter2Pulses(float millimeter) {
@@ -529,7 +529,7 @@ namespace StepMotors
 		/// when it leaves that band; the stop callback runs after motion ends. Callbacks run on
 		/// separate tasks.
 		/// </summary>
-		private Task WaitMotorStopWith2TargetSpeed(int speed, int pulses, Action startUniformSpeedAction,  Action endUniformSpeedAction, Action stopAction) {
+		private Task WaitMotorStopWithTargetSpeed(int speed, int pulses, Action startUniformSpeedAction,  Action endUniformSpeedAction, Action stopAction) {
 			return Task.Run(() => {
 				try {
 					int curSpeed = 0;
