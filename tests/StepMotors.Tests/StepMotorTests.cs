@@ -11,7 +11,7 @@ namespace StepMotors.Tests {
 		private const string Controller = "StepMotorController.dll";
 
 		[Fact]
-		public async Task S1_OpensReadsAndWritesSettings() {
+		public async Task OpensReadsAndWritesSettings() {
 			using (var nothing = new SerialPair(null))
 			using (var pair = new SerialPair(Controller, "3")) {
 				var motor = new StepMotor(3, 5f);
@@ -45,7 +45,7 @@ namespace StepMotors.Tests {
 		}
 
 		[Fact]
-		public async Task S2_HomesAndMoves() {
+		public async Task HomesAndMoves() {
 			using (var pair = new SerialPair(Controller)) {
 				// 800 pulses a millimetre: 1.05f * 800 is 839.99994 in float, so the moves must round.
 				var motor = new StepMotor(1, 4f, subdivision: 16);
