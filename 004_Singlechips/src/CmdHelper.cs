@@ -78,19 +78,19 @@ namespace Singlechips
         /// <summary>
         /// 将从BCB读取的byte数组字符串转换成C#的string类型
         /// </summary>
-        /// <param name="duf"></param>
+        /// <param name="buf"></param>
         /// <returns></returns>
-        public static string Bytes2String(this byte[] duf)
+        public static string Bytes2String(this byte[] buf)
         {
-            if (duf == null) return string.Empty;
+            if (buf == null) return string.Empty;
             // The text ends at the first zero byte. With no zero byte, the whole array is used.
-            int length = duf.ToList().FindIndex(i => i == 0x00);
+            int length = buf.ToList().FindIndex(i => i == 0x00);
             if (length == -1)
-                length = duf.Length;
+                length = buf.Length;
             if (length > 0)
             {
                 byte[] data = new byte[length];
-                Array.Copy(duf, data, length);
+                Array.Copy(buf, data, length);
                 return Encoding.UTF8.GetString(data);
             }
             return string.Empty;

@@ -48,7 +48,7 @@ namespace Singlechips
             serialPort = new SerialPortHelper();
             timer = new System.Timers.Timer(2000);
             // The timer runs only while heartbeats were requested in Open; Close stops it.
-            timer.Elapsed += TimerCellback;
+            timer.Elapsed += TimerCallback;
             var read = new ReadClick();
             var read_complete = new ReadMeasureComplete();
             // Handles bytes that arrive while no reply is awaited, such as button clicks and
@@ -71,7 +71,7 @@ namespace Singlechips
         /// Runs every 2 s on a timer thread. A heartbeat is sent only when nothing has been sent
         /// for 2 s, so normal traffic counts as keep-alive.
         /// </summary>
-        private async void TimerCellback(object state, ElapsedEventArgs e)
+        private async void TimerCallback(object state, ElapsedEventArgs e)
         {
             if (IsConnected)
             {
