@@ -38,7 +38,7 @@ namespace Singlechips.Tests
         }
 
         [Fact]
-        public async Task M1_OpenHeartbeatClose()
+        public async Task OpenHeartbeatClose()
         {
             using (var pair = new SerialPair(Board, "SN-0042"))
             {
@@ -65,7 +65,7 @@ namespace Singlechips.Tests
         }
 
         [Fact]
-        public async Task M2_StoredRecordsReadBackEqual()
+        public async Task StoredRecordsReadBackEqual()
         {
             using (var pair = new SerialPair(Board))
             {
@@ -113,7 +113,7 @@ namespace Singlechips.Tests
         }
 
         [Fact]
-        public async Task M3_AcquisitionPositionsAndEvents()
+        public async Task AcquisitionPositionsAndEvents()
         {
             using (var pair = new SerialPair(Board))
             {
@@ -164,7 +164,7 @@ namespace Singlechips.Tests
         }
 
         [Fact]
-        public async Task M4_PowerAndLink()
+        public async Task PowerAndLink()
         {
             using (var pair = new SerialPair(Board))
             {
@@ -197,7 +197,7 @@ namespace Singlechips.Tests
         }
 
         [Fact]
-        public async Task M5_LensReadsAndMoves()
+        public async Task LensReadsAndMoves()
         {
             using (var pair = new SerialPair(Board))
             {
@@ -230,7 +230,7 @@ namespace Singlechips.Tests
         }
 
         [Fact]
-        public async Task M6_Laser()
+        public async Task LaserCommands()
         {
             using (var pair = new SerialPair(Board))
             {
