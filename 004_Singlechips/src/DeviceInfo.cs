@@ -1,3 +1,4 @@
+using Singlechips.Enums;
 using Singlechips.Structs;
 
 namespace Singlechips
@@ -67,9 +68,9 @@ namespace Singlechips
                 HardwareVersion = CmdHelper.Bytes2String(info.HardwareVersion),
                 IsPrototype = info.PrototypeFlag == 1,
                 IsNeutral = info.NeutralFlag == 1,
-                BlackCalibrationShutter = (info.Properties & 1u) == 1u,
-                EnableMotor = !((info.Properties & 4u) == 4u),
-                EnableWavelength = !((info.Properties & 2u) == 2u),
+                BlackCalibrationShutter = (info.Properties & (uint)EnumProperties.BlackCalibrationShutter) == (uint)EnumProperties.BlackCalibrationShutter,
+                EnableMotor = !((info.Properties & (uint)EnumProperties.DisableMotor) == (uint)EnumProperties.DisableMotor),
+                EnableWavelength = !((info.Properties & (uint)EnumProperties.DisableWavelength) == (uint)EnumProperties.DisableWavelength),
             };
         }
 
@@ -80,9 +81,9 @@ namespace Singlechips
         public static StructDeviceInfo Parse(DeviceInfo info)
         {
             // Example: shutter on, wavelength off, motor on gives 1 | 2 | 0 = 3.
-            uint props =(((info.BlackCalibrationShutter? 1u:0u) |
-                (info.EnableWavelength? 0u: 2u) |
-                (info.EnableMotor? 0u: 4u)));
+            uint props =(((info.BlackCalibrationShutter? (uint)EnumProperties.BlackCalibrationShutter:0u) |
+                (info.EnableWavelength? 0u: (uint)EnumProperties.DisableWavelength) |
+                (info.EnableMotor? 0u: (uint)EnumProperties.DisableMotor)));
             // Strings are cut or padded to 30 UTF-8 bytes by String2Bytes. DeviceCode is narrowed
             // to ushort, so values above 65535 wrap. ModelDisplayFlag and LimitTimes are always
             // written as zero, whatever the board held.
